@@ -1,0 +1,24 @@
+using System;
+
+namespace Example
+{
+	/// <summary>
+	/// The one start of the program: each part is a library, so this does its caller's part.
+	/// Usage: Example.exe &lt;part&gt; [args]
+	/// </summary>
+	static class Program
+	{
+		[STAThread]
+		static int Main(string[] args)
+		{
+			string part = args.Length > 0 ? args[0] : "";
+			switch (part)
+			{
+				case "parser":
+					return ParserExample.Run(args);
+			}
+			Console.Error.WriteLine("usage: Example.exe parser");
+			return 1;
+		}
+	}
+}
