@@ -16,8 +16,10 @@ namespace Example
 			{
 				case "parser":
 					return ParserExample.Run(args);
+				case "curve":
+					return CurveExample.Run(args);
 			}
-			Console.Error.WriteLine("usage: Example.exe parser");
+			Console.Error.WriteLine("usage: Example.exe parser | curve");
 			return 1;
 		}
 	}

@@ -317,6 +317,9 @@ namespace InputCurve
 				dgc.Width=120;
 			}
 			dataGridTableStyle.GridColumnStyles.Add(dgc);
+			// Mono's grid binds column styles only when its source changes: rebind so the new one shows.
+			dataGrid.DataSource=null;
+			dataGrid.DataSource=dataView;
 		}
 
 		public DataRowCollection Data {get {return dataTable.Rows;}}
