@@ -16,8 +16,10 @@ namespace Example
 			{
 				case "parser":
 					return ParserExample.Run(args);
+				case "reports":
+					return ReportsExample.Run(args);
 			}
-			Console.Error.WriteLine("usage: Example.exe parser");
+			Console.Error.WriteLine("usage: Example.exe parser | reports ...");
 			return 1;
 		}
 	}
