@@ -72,6 +72,7 @@ namespace MDBReportManager
 			}
 			catch(Exception ex)
 			{
+				m_Parser = null;
 				a_ErrMsg = ex.Message;
 				return false; // return error
 			}
