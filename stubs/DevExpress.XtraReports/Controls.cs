@@ -56,12 +56,12 @@ namespace DevExpress.XtraReports.UI
 
 	public class BottomMarginBand : Band { }
 
-	/// <summary>A band that repeats its own bands for each row of its data member.</summary>
+	/// <summary>A band that repeats its own bands for each row of its data member; they are among its Controls too.</summary>
 	public class XtraReportBase : Band
 	{
 		public XtraReportBase()
 		{
-			Bands = new BandCollection();
+			Bands = new BandCollection(this);
 		}
 
 		public BandCollection Bands { get; private set; }
@@ -82,6 +82,19 @@ namespace DevExpress.XtraReports.UI
 
 	public class BandCollection : Collection<Band>
 	{
+		XRControl _Owner;
+
+		internal BandCollection(XRControl owner)
+		{
+			_Owner = owner;
+		}
+
+		protected override void InsertItem(int index, Band item)
+		{
+			base.InsertItem(index, item);
+			_Owner.Controls.Add(item);
+		}
+
 		/// <summary>The first band of exactly this type among the direct children, or null.</summary>
 		public Band GetBandByType(Type bandType)
 		{

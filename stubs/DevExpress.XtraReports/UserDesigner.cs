@@ -84,8 +84,6 @@ namespace DevExpress.XtraReports.UserDesigner
 			{
 				string member = control.DataBindings.Count == 0 ? "" : " [" + control.DataBindings[0].DataMember + "]";
 				TreeNode node = nodes.Add(control.GetType().Name + " " + control.Name + " " + control.Text + member);
-				if (control is XtraReportBase)
-					AddNodes(node.Nodes, ((XtraReportBase)control).Bands);
 				AddNodes(node.Nodes, control.Controls);
 			}
 		}

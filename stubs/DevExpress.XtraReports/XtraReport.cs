@@ -60,10 +60,6 @@ namespace DevExpress.XtraReports.UI
 					element.Add(new XAttribute(property.Name, property.Converter.ConvertToInvariantString(property.GetValue(control))));
 			foreach (XRBinding binding in control.DataBindings)
 				element.Add(new XElement("XRBinding", new XAttribute("Property", binding.PropertyName), new XAttribute("Member", binding.DataMember), new XAttribute("Format", binding.FormatString)));
-			XtraReportBase owner = control as XtraReportBase;
-			if (owner != null)
-				foreach (Band band in owner.Bands)
-					element.Add(ToXml(band));
 			foreach (XRControl child in control.Controls)
 				element.Add(ToXml(child));
 			return element;
