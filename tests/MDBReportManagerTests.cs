@@ -116,6 +116,16 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void CreateReport_WithoutLink_AfterOneWithLink_HasNoLinkRows()
+		{
+			Execute(_Database, "INSERT INTO [$$Reports] (NAME, CLASS_CODE, COLUMNS) VALUES ('Names', 'BUILDINGS', 'NAME')");
+			Open();
+			RunCsv(1, "");
+
+			Assert.Equal(new[] { "Names", "Name,Town hall" }, RunCsv(2, "m.[ID] = 1"));
+		}
+
+		[Fact]
 		public void CreateReport_LookupWithoutQuery_ShowsMessage216AndTheCode()
 		{
 			Execute(_Database, "UPDATE [$$Lookups] SET QUERY = NULL");

@@ -1268,6 +1268,8 @@ namespace MDBReportManager
 				
 				if (report.Link != null)
 					_Context._LinkName = report.Link.Name;
+				else
+					_Context._LinkName = "";
 				
 				_Context._ProjectName = report.Name;
 				_Context._Description = report.Description;
