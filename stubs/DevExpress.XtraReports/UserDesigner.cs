@@ -92,13 +92,14 @@ namespace DevExpress.XtraReports.UserDesigner
 	/// <summary>While the designer is open, the report's site hands out its XRDesignPanel.</summary>
 	class DesignSite : ISite
 	{
+		IServiceProvider _Services;
+
 		public DesignSite(IComponent component, IServiceProvider services)
 		{
 			Component = component;
 			_Services = services;
 		}
 
-		IServiceProvider _Services;
 		public IComponent Component { get; private set; }
 		public IContainer Container { get { return null; } }
 		public bool DesignMode { get { return true; } }
