@@ -18,8 +18,10 @@ namespace Example
 					return ParserExample.Run(args);
 				case "curve":
 					return CurveExample.Run(args);
+				case "reports":
+					return ReportsExample.Run(args);
 			}
-			Console.Error.WriteLine("usage: Example.exe parser | curve");
+			Console.Error.WriteLine("usage: Example.exe parser | curve | reports ...");
 			return 1;
 		}
 	}
