@@ -8,6 +8,15 @@ using OSGeo.MapGuide;
 namespace FDO_Com
 {
     /// <summary>
+    /// Geometry codes of a CADObject (tipo), the same numbers as the MapGuide geometry types:
+    /// 1 point, 2 line, 3 polygon, 6 multipolygon.
+    /// </summary>
+    public static class CADGeomtryType
+    {
+        public const int PNT = 1, PL = 2, PG = 3, MPG = 6;
+    }
+
+    /// <summary>
     /// Collects vertices for a single drawing object and then builds one MapGuide geometry from
     /// them. Call Init before reusing an instance for a new object.
     /// </summary>

@@ -1,18 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using Autodesk.AutoCAD;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Gis.Map.Platform;
 using Autodesk.Gis.Map.Platform.Interop;
 using OSGeo.MapGuide;
-using OSGeo.FDO.Geometry;
-using OSGeo.FDO.Commands;
-using OSGeo.FDO.Commands.Feature;
-using OSGeo.FDO.Connections;
-using OSGeo.FDO.Expression;
-using OSGeo.FDO.Schema;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -2007,9 +2000,7 @@ namespace FDO_Com
             for (int i = 0; i < layerCol.Count; i++)
             {
                 thisLayer = layerCol.GetItem(i) as AcMapLayer;
-                // The identifiers are compared with ==, so a match depends on the equality
-                // MgResourceIdentifier gives.
-                if (thisLayer.GetLayerDefinition() == resId)
+                if (thisLayer.GetLayerDefinition().ToString() == resId.ToString())
                 {
                     found = true;
                     break;
@@ -2056,7 +2047,7 @@ namespace FDO_Com
                 for (int i = 0; i < layerCol.Count; i++)
                 {
                     thisLayer = layerCol.GetItem(i);
-                    if (thisLayer.GetLayerDefinition() == resId)
+                    if (thisLayer.GetLayerDefinition().ToString() == resId.ToString())
                     {
                         // 2 visible, 1 present but hidden, 0 not in the map, -1 error.
                         if (thisLayer.GetVisible()) return 2;
@@ -2083,7 +2074,7 @@ namespace FDO_Com
                 for (int i = 0; i < layerCol.Count; i++)
                 {
                     thisLayer = (AcMapLayer)layerCol.GetItem(i);
-                    if (thisLayer.GetLayerDefinition() == resId)
+                    if (thisLayer.GetLayerDefinition().ToString() == resId.ToString())
                     {
                         thisLayer.SetName(layerName);
                         return 0;
@@ -2104,7 +2095,7 @@ namespace FDO_Com
                 MgLayerCollection layerCol = Utility.GetMap(layer).GetLayers();
                 for (int i = 0; i < layerCol.Count; i++)
                 {
-                    if (layerCol.GetItem(i).GetLayerDefinition() == resId)
+                    if (layerCol.GetItem(i).GetLayerDefinition().ToString() == resId.ToString())
                     {
                         layerName = layerCol.GetItem(i).Name;
                         break;
@@ -2336,5 +2327,16 @@ namespace FDO_Com
             ed.WriteMessage(" - LorraLin caricato.");
         }
 
+    }
+
+    /// <summary>
+    /// Geometry types as the MapGuide geometry reports them, compared with CADObject.tipo.
+    /// </summary>
+    public enum eFeatureType
+    {
+        POINT = 1,
+        POLYLINE = 2,
+        POLYGON = 3,
+        MULTIPOLYGON = 6
     }
 }

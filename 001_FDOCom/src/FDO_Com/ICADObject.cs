@@ -1,9 +1,5 @@
-using OSGeo.FDO.Commands.Feature;
-
 using System;
 using System.Runtime.InteropServices;
-using Autodesk.AutoCAD.DatabaseServices;
-using Autodesk.AutoCAD.Geometry;
 
 
 namespace FDO_Com{

@@ -1,15 +1,7 @@
-using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
-using Autodesk.AutoCAD.Geometry;
-using Autodesk.Gis.Map;
-using Autodesk.Gis.Map.Constants;
-using Autodesk.Gis.Map.ImportExport;
-using Autodesk.Gis.Map.ObjectData;
 using Autodesk.Gis.Map.Platform;
-using Autodesk.Gis.Map.Utilities;
 using OSGeo.MapGuide;
-using OSGeo.MapGuide.Schema;
 using OSGeo.MapGuide.Schema.FeatureSource;
 using OSGeo.MapGuide.Schema.LayerDefinition;
 using System;
@@ -862,7 +854,7 @@ namespace FDO_Com
                                 {
                                     mark = false;
                                     #region Scale
-                                    if (si.SizeContext == MeasurementUnitType.MapUnits)
+                                    if (si.SizeContext == SizeContextType.MappingUnits)
                                         layerfile.WriteLine("\tSIZEUNITS meters");
                                     #endregion
                                     layerfile.WriteLine("\tCLASS");
@@ -1446,7 +1438,7 @@ namespace FDO_Com
 
                 // The SIZE written for the style is derived from the half-width x. For example,
                 // x=120 gives 0.05 in map units or 12 otherwise.
-                if (symbol.SizeContext == MeasurementUnitType.MapUnits)
+                if (symbol.SizeContext == SizeContextType.MappingUnits)
                 {
                     factorscale = x / 2400;//CALCOLATO IN esadecimali
                 }
@@ -1706,7 +1698,7 @@ namespace FDO_Com
                                 {
                                     if (double.Parse(kvp.Value) > 0)
                                     {
-                                        if (symbol.SizeContext == MeasurementUnitType.MapUnits)
+                                        if (symbol.SizeContext == SizeContextType.MappingUnits)
                                             this.layerfile.WriteLine("\t\t\tWIDTH " + (double.Parse(kvp.Value) / 1000 * 3.28));
                                         else
                                             this.layerfile.WriteLine("\t\t\tWIDTH " + kvp.Value);

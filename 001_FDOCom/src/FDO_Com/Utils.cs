@@ -6,7 +6,6 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.IO;
 
-using OSGeo.FDO;
 using OSGeo.FDO.Geometry;
 using OSGeo.FDO.Common.Io;
 using OSGeo.FDO.Common.Xml;
@@ -23,7 +22,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using OSGeo.FDO.Schema;
 using OSGeo.MapGuide.Schema.FeatureSource;
-using OSGeo.FDO.Commands.Schema;
 using OSGeo.FDO.Connections;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -1019,5 +1017,10 @@ namespace OSGeo.MapGuide.Schema.FeatureSource
                 this.extendedData1Field = value;
             }
         }
+    }
+
+    [System.SerializableAttribute()]
+    public enum RelateTypeEnum
+    {
     }
 }
