@@ -16,8 +16,10 @@ namespace Example
 			{
 				case "parser":
 					return ParserExample.Run(args);
+				case "fdo":
+					return FdoExample.Run(args);
 			}
-			Console.Error.WriteLine("usage: Example.exe parser");
+			Console.Error.WriteLine("usage: Example.exe parser|fdo");
 			return 1;
 		}
 	}

@@ -1022,5 +1022,6 @@ namespace OSGeo.MapGuide.Schema.FeatureSource
     [System.SerializableAttribute()]
     public enum RelateTypeEnum
     {
+        Inner
     }
 }
