@@ -26,7 +26,7 @@ namespace Program.Tests
 
 		public FdoHost()
 		{
-			Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Add("test");
+			Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Add();
 			Maps = AcMapMapManagementService.GetInstance(HostApplicationServices.WorkingDatabase);
 			byte[] xml = Encoding.UTF8.GetBytes("<FeatureSource><Provider>OSGeo.SQLServerSpatial</Provider></FeatureSource>");
 			Resources.SetResource(Database, new MgByteSource(xml, xml.Length).GetReader(), null);

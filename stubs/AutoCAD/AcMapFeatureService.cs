@@ -97,7 +97,7 @@ namespace Autodesk.Gis.Map.Platform
 
 		public MgClassDefinition GetClassDefinition(MgResourceIdentifier resource, string schemaName, string className)
 		{
-			GetClass(resource.ToString(), className);
+			GetSource(resource.ToString());
 			return new MgClassDefinition(GeometryName);
 		}
 

@@ -29,27 +29,25 @@ namespace Autodesk.AutoCAD.ApplicationServices
 		/// <summary>The drawing the user works in; a first one is opened when none is.</summary>
 		public Document MdiActiveDocument
 		{
-			get { return active ?? (active = Add("Drawing1")); }
+			get { return active ?? (active = Add()); }
 			set { active = value; }
 		}
 
 		/// <summary>Opens a new, empty drawing (the host's own action).</summary>
-		public Document Add(string name)
+		public Document Add()
 		{
-			return new Document(name);
+			return new Document();
 		}
 	}
 
 	public class Document
 	{
-		internal Document(string name)
+		internal Document()
 		{
-			Name = name;
 			Editor = new Editor();
 			Database = new Database();
 		}
 
-		public string Name { get; private set; }
 		public Editor Editor { get; private set; }
 		public Database Database { get; private set; }
 
@@ -119,7 +117,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
 	public struct Handle
 	{
-		public Handle(long value) : this()
+		internal Handle(long value) : this()
 		{
 			Value = value;
 		}
@@ -129,7 +127,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
 	public struct ObjectId
 	{
-		public ObjectId(long handle) : this()
+		internal ObjectId(long handle) : this()
 		{
 			Handle = new Handle(handle);
 		}
@@ -162,8 +160,7 @@ namespace Autodesk.AutoCAD.EditorInput
 
 	public enum PromptStatus
 	{
-		OK,
-		Cancel
+		OK
 	}
 
 	public class PromptSelectionResult

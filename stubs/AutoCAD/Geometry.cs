@@ -16,7 +16,7 @@ namespace Autodesk.AutoCAD.Geometry
 		public double X { get; private set; }
 		public double Y { get; private set; }
 
-		public double GetDistanceTo(Point2d point)
+		internal double GetDistanceTo(Point2d point)
 		{
 			return Math.Sqrt((X - point.X) * (X - point.X) + (Y - point.Y) * (Y - point.Y));
 		}
@@ -53,14 +53,13 @@ namespace Autodesk.AutoCAD.Geometry
 
 	public struct Tolerance
 	{
+		/// <summary>Only points are compared here, so only the point tolerance is kept.</summary>
 		public Tolerance(double equalVector, double equalPoint) : this()
 		{
-			EqualVector = equalVector;
 			EqualPoint = equalPoint;
 		}
 
-		public double EqualVector { get; private set; }
-		public double EqualPoint { get; private set; }
+		internal double EqualPoint { get; private set; }
 	}
 
 	public class PointOnCurve2d

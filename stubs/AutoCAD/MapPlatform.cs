@@ -1,6 +1,6 @@
 // Stand-in for AutoCAD Map 3D's platform (Autodesk.Gis.Map.Platform): per drawing, an in-memory
 // resource repository, maps with their layers and groups, and the map events; a plain stand-in of
-// the CAD host, with no screen (refresh and draw order do nothing visible).
+// the CAD host, with no screen (zooming, screen refresh and draw order do nothing).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -46,12 +46,12 @@ namespace Autodesk.Gis.Map.Platform
 			return new MgByteReader(bytes);
 		}
 
-		public override void SetResource(MgResourceIdentifier resource, MgByteReader content, MgByteReader header)
+		public void SetResource(MgResourceIdentifier resource, MgByteReader content, MgByteReader header)
 		{
 			contents[resource.ToString()] = content.Bytes;
 		}
 
-		public override void DeleteResource(MgResourceIdentifier resource)
+		public void DeleteResource(MgResourceIdentifier resource)
 		{
 			string id = resource.ToString();
 			contents.Remove(id);
@@ -59,7 +59,7 @@ namespace Autodesk.Gis.Map.Platform
 				data.Remove(key);
 		}
 
-		public override void SetResourceData(MgResourceIdentifier resource, string dataName, string dataType, MgByteReader data)
+		public void SetResourceData(MgResourceIdentifier resource, string dataName, string dataType, MgByteReader data)
 		{
 			this.data[resource + "|" + dataName] = data.Bytes;
 		}
@@ -224,13 +224,9 @@ namespace Autodesk.Gis.Map.Platform
 		/// <summary>The map's coordinate system, set by the host; null when it has none.</summary>
 		public MgCoordinateSystem CoordinateSystem { get; set; }
 
-		public bool SynchronousLoading { get; private set; }
-
-		public MgEnvelope ViewExtent { get; private set; }
-
+		/// <summary>The stand-in reads a layer's features when asked, so loading is never deferred.</summary>
 		public void SetSynchronousLoading(bool value)
 		{
-			SynchronousLoading = value;
 		}
 
 		/// <summary>The extent of the features of the map's layers.</summary>
@@ -248,9 +244,9 @@ namespace Autodesk.Gis.Map.Platform
 			return new MgEnvelope(env);
 		}
 
+		/// <summary>No screen: there is no view to move.</summary>
 		public void ZoomToExtent(MgEnvelope extent)
 		{
-			ViewExtent = extent;
 		}
 
 		public static void ForceScreenRefresh()
@@ -267,11 +263,9 @@ namespace Autodesk.Gis.Map.Platform
 
 	public static class AcMapDisplayManagementService
 	{
-		public static bool GroupsViewDrawOrderDisabled { get; private set; }
-
+		/// <summary>No screen: nothing is drawn, in any order.</summary>
 		public static void DisableGroupsViewDrawOrder()
 		{
-			GroupsViewDrawOrderDisabled = true;
 		}
 	}
 }

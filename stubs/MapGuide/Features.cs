@@ -10,9 +10,6 @@ namespace OSGeo.MapGuide
 	{
 		public abstract bool ResourceExists(MgResourceIdentifier resource);
 		public abstract MgByteReader GetResourceContent(MgResourceIdentifier resource);
-		public abstract void SetResource(MgResourceIdentifier resource, MgByteReader content, MgByteReader header);
-		public abstract void DeleteResource(MgResourceIdentifier resource);
-		public abstract void SetResourceData(MgResourceIdentifier resource, string dataName, string dataType, MgByteReader data);
 		public abstract MgByteReader EnumerateResources(MgResourceIdentifier resource, int depth, string type);
 	}
 

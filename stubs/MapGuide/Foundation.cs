@@ -11,7 +11,7 @@ namespace OSGeo.MapGuide
 {
 	public class MgDisposable : IDisposable
 	{
-		public virtual void Dispose()
+		public void Dispose()
 		{
 		}
 	}
@@ -94,16 +94,6 @@ namespace OSGeo.MapGuide
 	public class MgStringCollection : MgDisposable
 	{
 		internal readonly List<string> Items = new List<string>();
-
-		public int Count
-		{
-			get { return Items.Count; }
-		}
-
-		public int GetCount()
-		{
-			return Items.Count;
-		}
 
 		public string GetItem(int index)
 		{

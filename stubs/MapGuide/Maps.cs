@@ -31,7 +31,7 @@ namespace OSGeo.MapGuide
 
 	public class MgLayerGroup : MgDisposable
 	{
-		public MgLayerGroup(string name)
+		protected MgLayerGroup(string name)
 		{
 			Name = name;
 		}
@@ -47,7 +47,7 @@ namespace OSGeo.MapGuide
 
 		public string Name { get; private set; }
 		public MgLayerGroup Group { get; private set; }
-		public bool Selectable { get; private set; }
+		internal bool Selectable { get; private set; }
 
 		public MgResourceIdentifier GetLayerDefinition() { return layerDefinition; }
 		public string GetFeatureSourceId() { return featureSourceId; }
