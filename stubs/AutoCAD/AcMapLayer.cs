@@ -19,6 +19,7 @@ namespace Autodesk.Gis.Map.Platform
 			layerDefinition = layerDefinitionId;
 			resources = resourceService;
 			ForceRefresh();
+			// A layer in a map keeps its source's connection open.
 			Features.GetFdoConnection(new MgResourceIdentifier(featureSourceId)).Open();
 		}
 
