@@ -16,12 +16,14 @@ namespace Example
 			{
 				case "parser":
 					return ParserExample.Run(args);
+				case "fdo":
+					return FdoExample.Run(args);
 				case "curve":
 					return CurveExample.Run(args);
 				case "reports":
 					return ReportsExample.Run(args);
 			}
-			Console.Error.WriteLine("usage: Example.exe parser | curve | reports ...");
+			Console.Error.WriteLine("usage: Example.exe parser | fdo | curve | reports ...");
 			return 1;
 		}
 	}
