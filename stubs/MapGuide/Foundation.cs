@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 
 [assembly: InternalsVisibleTo("AutoCAD")]
+[assembly: InternalsVisibleTo("MapGuideStudio")]
 
 namespace OSGeo.MapGuide
 {
