@@ -44,8 +44,8 @@ namespace Autodesk.AutoCAD.ApplicationServices
 	{
 		internal Document()
 		{
-			Editor = new Editor();
 			Database = new Database();
+			Editor = new Editor(Database);
 		}
 
 		public Editor Editor { get; private set; }
@@ -140,15 +140,31 @@ namespace Autodesk.AutoCAD.EditorInput
 {
 	public class Editor
 	{
+		readonly Database database;
+
+		internal Editor(Database database)
+		{
+			this.database = database;
+		}
+
 		public void WriteMessage(string message, params object[] parameter)
 		{
 			Console.Write(parameter.Length == 0 ? message : string.Format(message, parameter));
 		}
 
-		// The editor's selection is read by SelectObjects only (not yet stood in for).
+		/// <summary>
+		/// Prints the prompt and reads from standard input the handles of the drawing's entities (one
+		/// when SingleOnly); an answer naming none of them gives Error.
+		/// </summary>
 		public PromptSelectionResult GetSelection(PromptSelectionOptions options)
 		{
-			throw new NotImplementedException();
+			WriteMessage(options.MessageForAdding + " ");
+			var ids = new List<ObjectId>();
+			long handle;
+			foreach (string word in (Console.ReadLine() ?? "").Split(new[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries))
+				if (long.TryParse(word, out handle) && database.Entities.ContainsKey(handle) && !(options.SingleOnly && ids.Count == 1))
+					ids.Add(new ObjectId(handle));
+			return new PromptSelectionResult(ids.Count == 0 ? PromptStatus.Error : PromptStatus.OK, new SelectionSet(ids.ToArray()));
 		}
 	}
 
@@ -160,11 +176,18 @@ namespace Autodesk.AutoCAD.EditorInput
 
 	public enum PromptStatus
 	{
-		OK
+		OK,
+		Error
 	}
 
 	public class PromptSelectionResult
 	{
+		internal PromptSelectionResult(PromptStatus status, SelectionSet value)
+		{
+			Status = status;
+			Value = value;
+		}
+
 		public PromptStatus Status { get; private set; }
 		public SelectionSet Value { get; private set; }
 	}

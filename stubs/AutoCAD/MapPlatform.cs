@@ -290,10 +290,14 @@ namespace Autodesk.Gis.Map.Platform.Interop
 			return new SelectionSet(ids.ToArray());
 		}
 
-		// The selection of entities back to features is read by SelectObjects only (not yet stood in for).
+		/// <summary>The features of the selected entities, by layer.</summary>
 		public static MgSelectionBase GetSelection(SelectionSet selectionSet)
 		{
-			throw new NotImplementedException();
+			Database db = HostApplicationServices.WorkingDatabase;
+			var selection = new MgSelectionBase(AcMapMap.GetCurrentMap());
+			foreach (var layer in selectionSet.GetObjectIds().Select(id => db.Entities[id.Handle.Value]).GroupBy(e => e.Key))
+				selection.AddFeatures(layer.Key, new MgFeatureReader(layer.Select(e => e.Value).ToList()), 0);
+			return selection;
 		}
 	}
 }
