@@ -294,8 +294,7 @@ namespace FDO_Com
         }
 
         /// <summary>
-        /// These helpers read signed decimals in order from a command string. Each NextMatch is
-        /// taken from the first match, so only the first two values differ. double.Parse follows
+        /// These helpers read signed decimals in order from a command string. double.Parse follows
         /// the current culture.
         /// </summary>
         private void GetTwoNumbers(string input, out double number1, out double number2)
@@ -318,12 +317,12 @@ namespace FDO_Com
             string pattern = @"[-+]?([\d]*\.\d+|\d+)";
             Match match = Regex.Match(input, pattern);
             number1 = double.Parse(match.Value);
-            number2 = double.Parse(match.NextMatch().Value);
-            number3 = double.Parse(match.NextMatch().Value);
-            number4 = double.Parse(match.NextMatch().Value);
-            number5 = double.Parse(match.NextMatch().Value);
-            number6 = double.Parse(match.NextMatch().Value);
-            number7 = double.Parse(match.NextMatch().Value);
+            number2 = double.Parse((match = match.NextMatch()).Value);
+            number3 = double.Parse((match = match.NextMatch()).Value);
+            number4 = double.Parse((match = match.NextMatch()).Value);
+            number5 = double.Parse((match = match.NextMatch()).Value);
+            number6 = double.Parse((match = match.NextMatch()).Value);
+            number7 = double.Parse((match = match.NextMatch()).Value);
         }
 
         //interpreta la geometria in ingresso e produce una parte della symbolfile
@@ -495,7 +494,7 @@ namespace FDO_Com
             double maxX,
             double maxY)
         {
-            string projectPath = mainPath + projName + "\\";
+            string projectPath = mainPath + projName + System.IO.Path.DirectorySeparatorChar;
             // crea un file
 
             try
