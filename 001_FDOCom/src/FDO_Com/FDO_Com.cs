@@ -1315,8 +1315,7 @@ namespace FDO_Com
                 tY = maxY;
             }
             string coordSys = m_exporter.GetCoordSys(refSystem);
-            m_exporter.CreateMap(map.Name, coordSys, lX, tX, lY, tY, bgColor, GetCurrentLayers(map.Name), ResourceService);
-            return 0;
+            return m_exporter.CreateMap(map.Name, coordSys, lX, tX, lY, tY, bgColor, GetCurrentLayers(map.Name), ResourceService) ? 0 : -1;
         }
 
         public string GetBasicLayout(string msg)
