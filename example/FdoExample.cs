@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using Autodesk.AutoCAD.ApplicationServices.Core;
@@ -73,6 +74,7 @@ namespace Example
 			Console.WriteLine("; true: visible {0}", fdo.GetLayerVisible(parcels));
 
 			Features(fdo, resources, data);
+			Exports(fdo, resources, data, folder);
 
 			foreach (LorraLinLayer layer in layers)
 				Console.WriteLine("Disconnect({0}) = {1}", layer.Source.sCode, fdo.Disconnect(layer, true));
@@ -127,6 +129,59 @@ namespace Example
 			Console.WriteLine("FeatureCommit(P1) = {0}, checked out: {1}", fdo.FeatureCommit("PARTICELLE", "P1"), fdo.GetCheckedOutFeatures(parcels, ref keys));
 			Console.WriteLine("RemoveFeature(C2) = {0}", fdo.RemoveFeature("CONDOTTE", "C2"));
 			Console.WriteLine("CONDOTTE keys ({0}): {1}", fdo.GetLayerFeatures("CONDOTTE", ref keys), string.Join(", ", keys));
+		}
+
+		/// <summary>
+		/// Issue 8's jobs: export to a folder standing in for the MapGuide server and its layouts, publish
+		/// a MapServer mapfile, the coordinate-system codes, and select objects by handles read from standard input.
+		/// </summary>
+		static void Exports(FDO_Com.FDO_Com fdo, AcMapResourceService resources, FeatureData data, string folder)
+		{
+			// The host: the map's coordinate system, and the drawing's repository keeps a folder per map.
+			AcMapMap.GetCurrentMap().CoordinateSystem = new MgCoordinateSystemFactory().CreateFromCode("UTM84-32N");
+			PutResource(resources, "Library://" + Map + "/" + Map + ".MapDefinition", "<MapDefinition />");
+			string server = Path.Combine(folder, "server");
+			Directory.CreateDirectory(server);
+			Console.WriteLine("ExportToMapGuide(a folder that is not there) = {0}",
+				fdo.ExportToMapGuide(new Uri(Path.Combine(folder, "none")).AbsoluteUri, "admin", "admin", "Comune", "FFFFFFFF", "UTM84-32N"));
+			Console.WriteLine("ExportToMapGuide(Comune) = {0}", fdo.ExportToMapGuide(new Uri(server).AbsoluteUri, "admin", "admin", "Comune", "FFFFFFFF", "UTM84-32N"));
+			Console.WriteLine("Basic layout: {0}", fdo.GetBasicLayout("").Trim());
+			Console.WriteLine("Flexible layout: {0}", fdo.GetFlexibleLayout("slate", ""));
+			PrintFiles(server);
+			XmlDocument map = new XmlDocument();
+			map.Load(Path.Combine(server, "Comune", "Maps", Map + ".MapDefinition"));
+			foreach (XmlNode layer in map.SelectNodes("//MapLayer"))
+				Console.WriteLine("  map layer {0} -> {1}", layer["Name"].InnerText, layer["ResourceId"].InnerText);
+
+			string published = Path.Combine(folder, "mapserver") + Path.DirectorySeparatorChar;
+			data.PublishMap("gis", "gis", 0, 0, 10, 10, published, Map, new[] { "CONDOTTE" });
+			Console.WriteLine("PublishMap({0}) without CONDOTTE:", Map);
+			PrintFiles(published);
+			foreach (string line in File.ReadAllLines(Path.Combine(published, Map, Map + ".map")))
+				if (line.Contains("EXTENT") || line.Contains("INCLUDE") || line.Contains("init="))
+					Console.WriteLine("  {0}", line.Trim());
+
+			string[] codes = new string[0];
+			Console.WriteLine("GetReferenceSystems = {0}: {1}", fdo.GetReferenceSystems(ref codes), string.Join(", ", codes));
+
+			long handle;
+			Console.WriteLine("FeatureCheckout(C1) = {0}, handle {1}", fdo.FeatureCheckout("CONDOTTE", "C1", out handle), handle);
+			long[] handles = new long[0];
+			string[] classes = new string[0];
+			string[,] keys = new string[0, 0];
+			int count = fdo.SelectObjects(ref handles, ref classes, ref keys, "Select objects (entity handles, e.g. 1 2):", false);
+			Console.WriteLine();
+			Console.WriteLine("SelectObjects = {0}, handles: {1}, classes: {2}", count, string.Join(", ", handles), string.Join(", ", classes));
+			for (int i = 0; i < keys.GetLength(0); i++)
+				for (int k = 0; k < keys.GetLength(1); k++)
+					Console.WriteLine("  {0}: {1}", classes[i], keys[i, k]);
+			fdo.FeatureUndoCheckout("CONDOTTE", "C1");
+		}
+
+		static void PrintFiles(string folder)
+		{
+			foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+				Console.WriteLine("  {0}", file.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar));
 		}
 
 		static void PrintLayer(FDO_Com.FDO_Com fdo, LorraLinLayer layer)
