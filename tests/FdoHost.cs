@@ -19,7 +19,7 @@ namespace Program.Tests
 	{
 		public const string Map = "Carta";
 		public const string Connection = "Data Source=server;Initial Catalog=CATASTO;User ID=u;Password=p";
-		public readonly FeatureData Data = new FeatureData();
+		public readonly FeatureData Data;
 		public readonly FDO_Com.FDO_Com Fdo;
 		public readonly AcMapMapManagementService Maps;
 		public readonly string Folder = Path.Combine(Path.GetTempPath(), "fdo-test-" + Guid.NewGuid().ToString("N"));
@@ -27,9 +27,10 @@ namespace Program.Tests
 		public FdoHost()
 		{
 			Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Add();
+			// The registry is made in the open drawing (its publisher reads that drawing's repository).
+			Data = new FeatureData();
 			Maps = AcMapMapManagementService.GetInstance(HostApplicationServices.WorkingDatabase);
-			byte[] xml = Encoding.UTF8.GetBytes("<FeatureSource><Provider>OSGeo.SQLServerSpatial</Provider></FeatureSource>");
-			Resources.SetResource(Database, new MgByteSource(xml, xml.Length).GetReader(), null);
+			PutResource(Database.ToString(), "<FeatureSource><Provider>OSGeo.SQLServerSpatial</Provider></FeatureSource>");
 			Directory.CreateDirectory(Folder);
 			Fdo = new FDO_Com.FDO_Com();
 		}
@@ -37,6 +38,12 @@ namespace Program.Tests
 		public static MgResourceIdentifier Database
 		{
 			get { return new MgResourceIdentifier("Library://catasto.FeatureSource"); }
+		}
+
+		public static void PutResource(string id, string content)
+		{
+			byte[] xml = Encoding.UTF8.GetBytes(content);
+			Resources.SetResource(new MgResourceIdentifier(id), new MgByteSource(xml, xml.Length).GetReader(), null);
 		}
 
 		public static AcMapResourceService Resources
