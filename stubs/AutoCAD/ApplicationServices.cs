@@ -162,8 +162,10 @@ namespace Autodesk.AutoCAD.EditorInput
 			var ids = new List<ObjectId>();
 			long handle;
 			foreach (string word in (Console.ReadLine() ?? "").Split(new[] { ' ', ',', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-				if (long.TryParse(word, out handle) && database.Entities.ContainsKey(handle) && !(options.SingleOnly && ids.Count == 1))
+				if (long.TryParse(word, out handle) && database.Entities.ContainsKey(handle) && !ids.Contains(new ObjectId(handle)))
 					ids.Add(new ObjectId(handle));
+			if (options.SingleOnly && ids.Count > 1)
+				ids.RemoveRange(1, ids.Count - 1);
 			return new PromptSelectionResult(ids.Count == 0 ? PromptStatus.Error : PromptStatus.OK, new SelectionSet(ids.ToArray()));
 		}
 	}
