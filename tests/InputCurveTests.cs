@@ -15,31 +15,22 @@ namespace Program.Tests
 	public class InputCurveTests
 	{
 		/// <summary>
-		/// Shows the dialog modally, runs the steps once it is shown, and answers every message box
-		/// with the next of the answers, recording the captions of the boxes.
+		/// Shows the dialog modally, runs the steps once it is shown, and answers the message boxes it
+		/// opens with the answers in turn, recording their captions. A failing step closes the dialog.
 		/// </summary>
 		static DialogResult ShowDialog(IInputCurveForm form, Action<InputCurveForm> steps, List<string> captions, params DialogResult[] answers)
 		{
-			Queue<DialogResult> pending = new Queue<DialogResult>(answers);
-			Timer timer = new Timer { Interval = 20 };
-			timer.Tick += delegate {
-				foreach (Form open in new System.Collections.ArrayList(Application.OpenForms))
-					if (open.GetType().Name == "MessageBoxForm" && open.Visible && open.DialogResult == DialogResult.None)
-					{
-						captions.Add(open.Text);
-						open.DialogResult = pending.Count > 0 ? pending.Dequeue() : DialogResult.OK;
-					}
-			};
-			InputCurveForm f = (InputCurveForm)form;
 			Exception failed = null;
-			f.Shown += delegate {
-				timer.Start();
-				try { steps(f); }
-				catch (Exception e) { failed = e; f.ConfirmClosing = false; f.ResetRequiredHighlights(); f.Close(); }
-			};
-			DialogResult result;
-			try { result = form.ShowDialog(); }
-			finally { timer.Stop(); f.Dispose(); }
+			List<Action<Form>> windows = new List<Action<Form>> { f => {
+				try { steps((InputCurveForm)f); }
+				catch (Exception e) { failed = e; ((InputCurveForm)f).ConfirmClosing = false; ((InputCurveForm)f).ResetRequiredHighlights(); f.Close(); }
+			} };
+			foreach (DialogResult answer in answers)
+				windows.Add(box => { captions.Add(box.Text); box.DialogResult = answer; });
+			DialogResult result = DialogResult.None;
+			try { WindowDriver.Drive(() => result = form.ShowDialog(), windows.ToArray()); }
+			catch (Exception) when (failed != null) { }
+			finally { ((Form)form).Dispose(); }
 			if (failed != null) throw new Exception("A step failed while the dialog was shown.", failed);
 			return result;
 		}
@@ -178,7 +169,7 @@ namespace Program.Tests
 				Assert.True(f.Visible);
 				Raise(f.DataGrid, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, cell.X - 5, cell.Y + cell.Height / 2, 0));
 				Click(f, DialogResult.OK);
-			}, boxes);
+			}, boxes, DialogResult.OK, DialogResult.OK);
 			Assert.Equal(DialogResult.OK, result);
 			Assert.Equal(new[] { "Errore", "Errore" }, boxes);
 

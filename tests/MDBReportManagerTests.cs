@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using MDBReportManager;
 using Xunit;
 using static Program.Tests.ReportsTestHelper;
+using static Program.Tests.WindowDriver;
 
 namespace Program.Tests
 {

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Program.Tests
+{
+	/// <summary>
+	/// Drives the windows, modal ones and message boxes too, that a call opens.
+	/// </summary>
+	static class WindowDriver
+	{
+		/// <summary>
+		/// Runs the call; each window it shows (modal ones too) is handed to the next step from a timer,
+		/// through BeginInvoke so that a step may open further modal windows. Windows past the steps are closed.
+		/// </summary>
+		public static void Drive(Action call, params Action<Form>[] steps)
+		{
+			HashSet<Form> seen = new HashSet<Form>();
+			foreach (Form form in Application.OpenForms)
+				seen.Add(form);
+			int next = 0;
+			List<string> extra = new List<string>();
+			using (Timer timer = new Timer { Interval = 50 })
+			{
+				timer.Tick += delegate
+				{
+					Form form = Application.OpenForms.Count == 0 ? null : Application.OpenForms[Application.OpenForms.Count - 1];
+					if (form == null || !form.Visible || !seen.Add(form))
+						return;
+					if (next < steps.Length)
+						form.BeginInvoke(steps[next++], form);
+					else
+					{
+						extra.Add(form.GetType().Name + " " + MessageText(form));
+						form.BeginInvoke((Action)form.Close);
+					}
+				};
+				timer.Start();
+				call();
+			}
+			Assert.Empty(extra);
+			Assert.Equal(steps.Length, next);
+		}
+
+		/// <summary>The text of a MessageBox window (Mono keeps it in a field of its form).</summary>
+		public static string MessageText(Form form)
+		{
+			FieldInfo field = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+			return field == null ? form.Text : (string)field.GetValue(form);
+		}
+	}
+}
