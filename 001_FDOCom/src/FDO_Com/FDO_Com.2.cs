@@ -2,6 +2,9 @@ using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using OSGeo.FDO.Connections;
+using OSGeo.FDO.Common.Xml;
+using OSGeo.FDO.Schema;
 namespace FDO_Com{
 	using System.Runtime.InteropServices;
     /// <summary>
@@ -11,23 +14,40 @@ namespace FDO_Com{
     [ComVisible(true)]
     public interface ILorraLinLayer
     {
-        [DispId(1)] void Print();
-        [DispId(2)] LorraLinSource GetSource();
-        [DispId(3)] string GetMap();
-        [DispId(4)] int GetPrCode();
-        [DispId(5)] string GetLabel();
-        [DispId(6)] string GetStyle();
-        [DispId(7)] int GetVisible();
-        [DispId(8)] bool GetSelectable();
-        [DispId(9)] int GetViewOrder();
-        [DispId(10)] void SetSource(LorraLinSource newValue);
-        [DispId(11)] void SetMap(string newValue);
-        [DispId(12)] void SetPrCode(int newValue);
-        [DispId(13)] void SetLabel(string newValue);
-        [DispId(14)] void SetStyle(string newValue);
-        [DispId(15)] void SetVisible(int newValue);
-        [DispId(16)] void SetSelectable(bool newValue);
-        [DispId(17)] void SetViewOrder(int newValue);
+        [DispId(1)]
+        void Print();
+        [DispId(2)]
+        LorraLinSource GetSource();
+        [DispId(3)]
+        string GetMap();
+        [DispId(4)]
+        int GetPrCode();
+        [DispId(5)]
+        string GetLabel();
+        [DispId(6)]
+        string GetStyle();
+        [DispId(7)]
+        int GetVisible();
+        [DispId(8)]
+        bool GetSelectable();
+        [DispId(9)]
+        int GetViewOrder();
+        [DispId(10)]
+        void SetSource(LorraLinSource newValue);
+        [DispId(11)]
+        void SetMap(string newValue);
+        [DispId(12)]
+        void SetPrCode(int newValue);
+        [DispId(13)]
+        void SetLabel(string newValue);
+        [DispId(14)]
+        void SetStyle(string newValue);
+        [DispId(15)]
+        void SetVisible(int newValue);
+        [DispId(16)]
+        void SetSelectable(bool newValue);
+        [DispId(17)]
+        void SetViewOrder(int newValue);
     }
     /// <summary>
     /// COM default interface of LorraLinSource. Keep existing DispIds fixed when adding members.
@@ -36,29 +56,52 @@ namespace FDO_Com{
     [ComVisible(true)]
     public interface ILorraLinSource
     {
-        [DispId(1)] void Print();
-        [DispId(2)] string GetCode();
-        [DispId(3)] string GetGeomType();
-        [DispId(4)] string GetProvider();
-        [DispId(5)] string GetSource();
-        [DispId(6)] string GetTableName();
-        [DispId(7)] string GetGroup();
-        [DispId(8)] string GetIdField();
-        [DispId(9)] string GetGeomField();
-        [DispId(10)] string GetTooltipField();
-        [DispId(11)] int GetIdLayer();
-        [DispId(12)] bool GetPublishable();
-        [DispId(13)] void SetCode(string newValue);
-        [DispId(14)] void SetGeomType(string newValue);
-        [DispId(15)] void SetProvider(string newValue);
-        [DispId(16)] void SetSource(string newValue);
-        [DispId(17)] void SetTableName(string newValue);
-        [DispId(18)] void SetGroup(string newValue);
-        [DispId(19)] void SetIdField(string newValue);
-        [DispId(20)] void SetGeomField(string newValue);
-        [DispId(21)] void SetTooltipField(string newValue);
-        [DispId(22)] void SetIdLayer(int newValue);
-        [DispId(23)] void SetPublishable(bool newValue);
+        [DispId(1)]
+        void Print();
+        [DispId(2)]
+        string GetCode();
+        [DispId(3)]
+        string GetGeomType();
+        [DispId(4)]
+        string GetProvider();
+        [DispId(5)]
+        string GetSource();
+        [DispId(6)]
+        string GetTableName();
+        [DispId(7)]
+        string GetGroup();
+        [DispId(8)]
+        string GetIdField();
+        [DispId(9)]
+        string GetGeomField();
+        [DispId(10)]
+        string GetTooltipField();
+        [DispId(11)]
+        int GetIdLayer();
+        [DispId(12)]
+        bool GetPublishable();
+        [DispId(13)]
+        void SetCode(string newValue);
+        [DispId(14)]
+        void SetGeomType(string newValue);
+        [DispId(15)]
+        void SetProvider(string newValue);
+        [DispId(16)]
+        void SetSource(string newValue);
+        [DispId(17)]
+        void SetTableName(string newValue);
+        [DispId(18)]
+        void SetGroup(string newValue);
+        [DispId(19)]
+        void SetIdField(string newValue);
+        [DispId(20)]
+        void SetGeomField(string newValue);
+        [DispId(21)]
+        void SetTooltipField(string newValue);
+        [DispId(22)]
+        void SetIdLayer(int newValue);
+        [DispId(23)]
+        void SetPublishable(bool newValue);
     }
     // Lorralin layer
     [Guid("3DDBDD31-EFC4-4DE8-9DC6-583455D137F8")]

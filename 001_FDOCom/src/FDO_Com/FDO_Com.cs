@@ -1,11 +1,15 @@
 using System;
 using System.Runtime.InteropServices;
+using Autodesk.AutoCAD;
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Geometry;
 using Autodesk.Gis.Map.Platform;
 using Autodesk.Gis.Map.Platform.Interop;
 using OSGeo.MapGuide;
+using OSGeo.FDO.Geometry;
+using OSGeo.FDO.Connections;
+using OSGeo.FDO.Schema;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Windows.Forms;

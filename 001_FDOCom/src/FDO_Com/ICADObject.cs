@@ -1,5 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
+using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.Geometry;
 
 
 namespace FDO_Com{

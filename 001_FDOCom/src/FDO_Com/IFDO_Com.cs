@@ -1,5 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
+using OSGeo.FDO.Geometry;
+using OSGeo.FDO.Connections;
+using OSGeo.FDO.Common;
+using OSGeo.FDO.Common.Xml;
+using OSGeo.FDO.Schema;
+using System.Runtime.InteropServices;
 namespace FDO_Com{
 	/// <summary>
 	/// Late-bound COM clients resolve members by these DispIds, so existing numbers must stay fixed

@@ -1,7 +1,10 @@
 using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
+using Autodesk.Gis.Map;
 using Autodesk.Gis.Map.Platform;
 using OSGeo.MapGuide;
+using OSGeo.MapGuide.Schema;
 using OSGeo.MapGuide.Schema.FeatureSource;
 using OSGeo.MapGuide.Schema.LayerDefinition;
 using System;

@@ -6,6 +6,7 @@ using System.Data;
 using System.Runtime.InteropServices;
 using System.IO;
 
+using OSGeo.FDO;
 using OSGeo.FDO.Geometry;
 using OSGeo.FDO.Common.Io;
 using OSGeo.FDO.Common.Xml;
