@@ -97,6 +97,23 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void ACADObjectReusedForASecondFeatureGivesThatFeatureAlone()
+		{
+			using (FdoHost host = Started())
+			{
+				CADObject shape = FdoHost.Shape(CADGeomtryType.PG, FdoHost.Square(-1, 0, 0, 10), FdoHost.Square(0, 1, 1, 2), FdoHost.Square(0, 5, 5, 2));
+				host.Fdo.InsertFeature("PARTICELLE", "P1", shape, false);
+				shape.Init(CADGeomtryType.PG);
+				shape.AddPoint(70, 0, 0, -1);
+				shape.AddPoint(76, 0, 0, -1);
+				shape.AddPoint(70, 8, 0, -1);
+				shape.AddPoint(70, 0, 0, -1);
+				host.Fdo.InsertFeature("PARTICELLE", "P2", shape, false);
+				Assert.Equal("POLYGON ((70 0, 76 0, 70 8, 70 0))", host.Fdo.GetWKT("PARTICELLE", "P2"));
+			}
+		}
+
+		[Fact]
 		public void AFeatureIsMeasured()
 		{
 			using (FdoHost host = Started())

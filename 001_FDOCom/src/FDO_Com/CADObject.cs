@@ -82,6 +82,7 @@ namespace FDO_Com
         {
             points.Clear();
             tipo = type;
+            num_contorni = 0;
         }
         public int GetGeometryType(){
             return tipo;
