@@ -134,6 +134,21 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void PublishMapWritesTheLayerWhoseAreaSymbolHasAnArc()
+		{
+			using (var host = new FdoHost())
+			{
+				LorraLinLayer parcels = host.Layer("PARTICELLE", "POL");
+				host.Start(parcels);
+				host.Fdo.SetLayerXML(parcels, host.Fdo.GetLayerXML(parcels).Replace("h 100.0 v 100.0 h -100.0 z", "h 100.0 A 50,50 0 0 1 0.0,0.0 z"));
+				host.Fdo.InsertFeature("PARTICELLE", "P1", FdoHost.Shape(CADGeomtryType.PG, FdoHost.Square(-1, 0, 0, 10)), false);
+
+				host.Data.PublishMap("u", "p", 1, 2, 30, 40, host.Folder + "/", FdoHost.Map, null);
+				Assert.Contains("INCLUDE \"dbo_PARTICELLE.layer\"", File.ReadAllLines(Path.Combine(host.Folder, FdoHost.Map, "Carta.map")).Select(l => l.Trim()));
+			}
+		}
+
+		[Fact]
 		public void GetReferenceSystemsGivesTheCodesOfTheCatalog()
 		{
 			using (var host = new FdoHost())

@@ -268,20 +268,35 @@ namespace OSGeo.MapGuide
 			return new MgMultiPolygon(nts.CreateMultiPolygon(polygons.Select(p => (Polygon)p.Nts).ToArray()));
 		}
 
-		// Arcs and curve strings: used by the MapServer export only (not yet stood in for).
+		// Arcs and curve strings: used by the MapServer export only.
 		public MgCurveSegment CreateArcSegment(MgCoordinate start, MgCoordinate end, MgCoordinate control)
 		{
-			throw new NotImplementedException();
+			return new MgCurveSegment(start, control, end);
 		}
 
-		public MgGeometry CreateCurveString(MgCurveSegmentCollection segments)
+		public MgCurveString CreateCurveString(MgCurveSegmentCollection segments)
 		{
-			throw new NotImplementedException();
+			return new MgCurveString(nts.CreateLineString(segments.SelectMany(s => s.Points).ToArray()));
 		}
 	}
 
+	/// <summary>An arc segment: its start, control and end coordinates.</summary>
 	public class MgCurveSegment : MgDisposable
 	{
+		internal readonly Coordinate[] Points;
+
+		internal MgCurveSegment(MgCoordinate start, MgCoordinate control, MgCoordinate end)
+		{
+			Points = new[] { start.Nts, control.Nts, end.Nts };
+		}
+	}
+
+	/// <summary>A curve string, kept as the line through its segments' points; not a line string.</summary>
+	public class MgCurveString : MgGeometry
+	{
+		internal MgCurveString(LineString l) : base(l)
+		{
+		}
 	}
 
 	public class MgCurveSegmentCollection : Collection<MgCurveSegment>
