@@ -50,7 +50,15 @@ namespace MDBReportManager
             {
                 if (column.DataType == EColumnDataType.DT_MEMO)
                     continue;
-                MDBRMColumn rmcolumn = current.Find(c => c._Name == column.Name);
+                MDBRMColumn rmcolumn = null;
+                foreach (MDBRMColumn candidate in current)
+                {
+                    if (candidate._Name == column.Name)
+                    {
+                        rmcolumn = candidate;
+                        break;
+                    }
+                }
                 if (rmcolumn == null)
                     grid.Rows.Add(current.Count == 0, column.Name, column.Description);
                 else
