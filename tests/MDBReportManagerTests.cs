@@ -184,6 +184,22 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void Language_GermanPortugueseSpanish_FindMessage217InEach()
+		{
+			Open();
+			var messages = new[] { "D", "P", "S" }.Select(language =>
+			{
+				string message = null;
+				_Manager.Language = language;
+				Drive(() => _Manager.ManageReports("TOWNS", "", "", true), form => { message = MessageText(form); form.Close(); });
+				Assert.DoesNotContain("not found", message);
+				return message;
+			}).ToList();
+
+			Assert.Equal(3, messages.Distinct().Count());
+		}
+
+		[Fact]
 		public void New_WizardDesignerSave_StoresTheReportAndItsSubreports()
 		{
 			Open();
@@ -234,6 +250,7 @@ namespace Program.Tests
 		[Fact]
 		public void Edit_SaveUpdatesTheReport_SaveAsAddsAnother_TheStoredLayoutRuns()
 		{
+			Execute(_Database, "UPDATE [$$Reports] SET DESCRIPTION = 'O''Brien''s list'");
 			Open();
 			ReportsView view = Manage("BUILDINGS", "", false);
 			// No layout stored yet: the wizard comes first, then the designer.
@@ -242,15 +259,17 @@ namespace Program.Tests
 				designer => { Click(designer, "_btnSave"); Click(designer, "_btnClose"); });
 			string layout = (string)Reports().Rows[0]["REPORT"];
 			Assert.Contains("XtraReport", layout);
+			Assert.Equal("O'Brien's list", Reports().Rows[0]["DESCRIPTION"]);
 
 			// Now the designer opens the stored layout.
 			Drive(() => Click(view, "_btnEdit"),
-				designer => { Click(designer, "_btnSaveAs"); Click(designer, "_btnClose"); },
+				designer => { Click(designer, "_btnSave"); Click(designer, "_btnSaveAs"); Click(designer, "_btnClose"); },
 				parameters => { Find<TextBox>(parameters, "_tbName").Text = "Buildings copy"; Click(parameters, "_btnFinish"); });
 
 			Assert.Equal(2, view.Count);
 			DataTable reports = Reports();
 			Assert.Equal(new object[] { "Buildings", "Buildings copy" }, reports.Rows.Cast<DataRow>().Select(row => row["NAME"]));
+			Assert.Equal(new object[] { "O'Brien's list", "O'Brien's list" }, reports.Rows.Cast<DataRow>().Select(row => row["DESCRIPTION"]));
 			Assert.Equal(layout, reports.Rows[1]["REPORT"]);
 			Assert.Equal(reports.Rows[0]["COLUMNS"], reports.Rows[1]["COLUMNS"]);
 			Assert.Equal(2, Select(_Database, "SELECT * FROM [$$SubReports]").Rows.Count);

@@ -73,7 +73,7 @@ namespace MDBDatabase
 		public void Update()
 		{
 			_App.Execute("UPDATE [$$Reports] SET NAME = @p0, DESCRIPTION = @p1, CLASS_CODE = @p2, LINK_NAME = @p3, COLUMNS = @p4, LINK_COLUMNS = @p5, REPORT = @p6, LAYOUT = @p7, PRINT_ORIENTATION = @p8 WHERE ID = @p9",
-				Name, Description, Class.Code, Link == null ? "" : Link.Name, Names(Columns), Names(LinkColumns), Report, Layout, PrintOrientation, ID);
+				Name, Description.Replace("''", "'"), Class.Code, Link == null ? "" : Link.Name, Names(Columns), Names(LinkColumns), Report, Layout, PrintOrientation, ID);
 		}
 
 		static string Names(MDBCollection<MDBColumn> columns)
