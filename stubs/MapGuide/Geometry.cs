@@ -1,6 +1,5 @@
 // Stand-in for the MapGuide platform API's geometry classes (OSGeo.MapGuide Mg* geometry): each
 // geometry wraps a NetTopologySuite geometry, which does the measuring; AGF bytes are WKB here.
-using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
