@@ -224,6 +224,19 @@ namespace Program.Tests
 			Assert.True(segment(0, Color.Red) && !segment(0, Color.Blue));
 			Assert.True(segment(1, Color.Blue) && !segment(1, Color.Red));
 			Assert.True(segment(2, Color.Red) && !segment(2, Color.Blue));
+
+			// Emptied data leaves no point to hit after the next paint.
+			form.Data.Clear();
+			Paint(graph, out bitmap);
+			Assert.Equal(-1, graph.HitTest(marks[0], 2));
+
+			// A single date at midnight still spans an X range, so its point is drawn.
+			IInputCurveForm day = new InputCurveForm();
+			day.AddColumn("Giorno", ColType.date);
+			day.AddColumn("Valore");
+			day.AddData(new DateTime(2024, 5, 6).ToOADate(), 2);
+			day.Graph.Size = new Size(320, 240);
+			Assert.Single(Paint(day.Graph, out bitmap));
 		}
 
 		[Fact]

@@ -409,6 +409,7 @@ namespace InputCurve
 			markerPen = new Pen[2];
 			markerPen[0] = new Pen(m_lineColor);
 			markerPen[1] = new Pen(m_lineColor2);
+			points = null;
 			if(m_dataTable!=null)
 			{
 				if(m_dataTable.Columns.Count>0)
@@ -614,6 +615,10 @@ namespace InputCurve
 				}
 				x0 = Math.Floor(x0/xTick)*xTick;
 				x1 = Math.Ceiling(x1/xTick)*xTick;
+				if(x1==x0)
+				{
+					x1 = x0+xTick;
+				}
 			}
 			adjust(ref y1, ref y2, ref yTick);
 			
@@ -773,6 +778,11 @@ namespace InputCurve
 				}
 			}
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
+			markPen.Dispose();
+			axisPen.Dispose();
+			gridPen.Dispose();
+			markerPen[0].Dispose();
+			markerPen[1].Dispose();
 		}
 		protected override void OnPaint(PaintEventArgs pe)
 		{
@@ -828,6 +838,8 @@ namespace InputCurve
 			{
 				pe.Graphics.DrawString(e.Message+"\n"+e.StackTrace, this.Font, textBrush, r);
 			}
+			textBrush.Dispose();
+			fmt.Dispose();
 		}
 
 		protected override void OnSizeChanged(EventArgs e)

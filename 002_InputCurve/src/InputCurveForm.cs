@@ -273,8 +273,10 @@ namespace InputCurve
 				setupColumn(column,ColType.date);
 			else if (type==typeof(TimeSpan))
 				setupColumn(column,ColType.time);
-			else
+			else {
+				dataTable.Columns.Remove(column);
 				throw new NotSupportedException();
+			}
 		}
 		/// <summary>
 		/// Makes a new column
