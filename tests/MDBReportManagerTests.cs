@@ -279,6 +279,31 @@ namespace Program.Tests
 		}
 
 		[Fact]
+		public void Edit_RowWithoutSizeModeSurvivesBackAndNext_LayoutWithoutSubreportsDeletesThem()
+		{
+			Open();
+			ReportsView view = Manage("BUILDINGS", "", false);
+			Drive(() => Click(view, "_btnEdit"),
+				wizard =>
+				{
+					Click(wizard, "_btnNext");
+					Click(wizard, "_btnNext");
+					Click(wizard, "_btnInsert");
+					Click(wizard, "_btnBack");
+					Click(wizard, "_btnNext");
+					Assert.Equal(2, Find<DataGridView>(wizard, "_dgvImages").Rows.Count);
+					ComboBox layout = Find<ComboBox>(wizard, "_cbLayout");
+					layout.SelectedIndex = 0;
+					typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(layout, new object[] { EventArgs.Empty });
+					Click(wizard, "_btnFinish");
+				},
+				designer => { Click(designer, "_btnSave"); Click(designer, "_btnClose"); });
+
+			Assert.Equal(0L, Reports().Rows[0]["LAYOUT"]);
+			Assert.Empty(Select(_Database, "SELECT * FROM [$$SubReports]").Rows);
+		}
+
+		[Fact]
 		public void Preview_ShowsTheRowsOfTheManagersFilter()
 		{
 			Open();

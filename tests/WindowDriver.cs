@@ -13,7 +13,8 @@ namespace Program.Tests
 	{
 		/// <summary>
 		/// Runs the call; each window it shows (modal ones too) is handed to the next step from a timer,
-		/// through BeginInvoke so that a step may open further modal windows. Windows past the steps are closed.
+		/// through BeginInvoke so that a step may open further modal windows. Windows past the steps are closed,
+		/// as is the window of a step that fails, whose error is then thrown.
 		/// </summary>
 		public static void Drive(Action call, params Action<Form>[] steps)
 		{
@@ -22,6 +23,7 @@ namespace Program.Tests
 				seen.Add(form);
 			int next = 0;
 			List<string> extra = new List<string>();
+			Exception failed = null;
 			using (Timer timer = new Timer { Interval = 50 })
 			{
 				timer.Tick += delegate
@@ -30,7 +32,13 @@ namespace Program.Tests
 					if (form == null || !form.Visible || !seen.Add(form))
 						return;
 					if (next < steps.Length)
-						form.BeginInvoke(steps[next++], form);
+					{
+						Action<Form> step = steps[next++];
+						form.BeginInvoke((Action)(() => {
+							try { step(form); }
+							catch (Exception e) { failed = e; form.Close(); }
+						}));
+					}
 					else
 					{
 						extra.Add(form.GetType().Name + " " + MessageText(form));
@@ -40,6 +48,8 @@ namespace Program.Tests
 				timer.Start();
 				call();
 			}
+			if (failed != null)
+				throw new Exception("A step failed: " + failed.Message, failed);
 			Assert.Empty(extra);
 			Assert.Equal(steps.Length, next);
 		}

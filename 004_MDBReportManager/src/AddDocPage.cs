@@ -142,8 +142,11 @@ namespace MDBReportManager
                     catName = documentCatalog.Categories.GetItemById(subreport._CategoryId).Name;
                 if (documentCatalog.Types.GetItemById(subreport._TypeId) != null)
                     typeName = documentCatalog.Types.GetItemById(subreport._TypeId).Name;
-                // _SizeType is used as an index here, so it must be 0, 1 or 2, or Items throws.
-                string sizeType = this._colSizeMode.Items[subreport._SizeType].ToString();
+                // _SizeType is used as an index here, so it must be 0, 1 or 2; -1 (no size mode
+                // chosen) leaves the cell empty.
+                string sizeType = null;
+                if (subreport._SizeType >= 0)
+                    sizeType = this._colSizeMode.Items[subreport._SizeType].ToString();
                 this._dgvImages.Rows.Add(catName, typeName, sizeType);
             }
         }

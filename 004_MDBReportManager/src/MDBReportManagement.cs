@@ -54,8 +54,10 @@ namespace MDBReportManager
             set
             {
                 _ConnectionString = value;
-                // Every assignment builds a new application object. It must be set before
-                // ManageReports or CreateReport.
+                // Every assignment closes the previous application object and builds a new one.
+                // It must be set before ManageReports or CreateReport.
+                if (_App != null)
+                    _App.Close();
                 _App = new MDBApplication(value);
             }
         }
@@ -114,6 +116,7 @@ namespace MDBReportManager
         public void ManageReports(string a_sClassCode, string a_sProjectName, string a_sFilter, bool a_bReadOnly)
         {
             _Context._ClassCode = a_sClassCode;
+            _Context._ProjectName = a_sProjectName;
             _Context._Filter = a_sFilter;
             _Context._IsReadOnly = a_bReadOnly;
             ReportsView reportView = new ReportsView(_App, _Context, _Localizer);

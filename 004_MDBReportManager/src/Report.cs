@@ -116,6 +116,7 @@ namespace MDBReportManager
               
 				streamWriter.Write(_Context._StreamedReport);
 				streamWriter.Flush();
+				streamWriter.BaseStream.Position = 0;
 				_Report = DevExpress.XtraReports.UI.XtraReport.FromStream(streamWriter.BaseStream, true);
 			}
 
@@ -133,6 +134,7 @@ namespace MDBReportManager
             {
 				streamWriter.Write(_Context._StreamedReport);
 				streamWriter.Flush();
+				streamWriter.BaseStream.Position = 0;
 				_Report = DevExpress.XtraReports.UI.XtraReport.FromStream(streamWriter.BaseStream, true);
 			}
 
@@ -202,11 +204,8 @@ namespace MDBReportManager
 			if (_ReportId == -1)
 				_ReportId = report.ID;
 
-			// save subreport .....
-			if (_Context._Subreport.Count > 0)
-			{
-				SaveSubreport();
-			}
+			// save subreport ..... (none left deletes the stored ones)
+			SaveSubreport();
         }
 
         private void ExtractFieldForSave(DevExpress.XtraReports.UI.BandCollection bands, ref List<string> mainFieldList, ref List<string> linkFieldList
@@ -486,7 +485,6 @@ namespace MDBReportManager
 					DevExpress.XtraReports.UI.XRLabel value = new DevExpress.XtraReports.UI.XRLabel();
 					value.Font = valuefont;
 					value.Name = column._ColumnName.ToLower();
-					value.DataBindings.Add ("Text", _DataSet, column._DSName, format);
 					value.Bounds = valueBounds;
 					if (firstLinkColumn)
 						value.Borders = DevExpress.XtraPrinting.BorderSide.Left | DevExpress.XtraPrinting.BorderSide.Right | DevExpress.XtraPrinting.BorderSide.Bottom;

@@ -45,10 +45,9 @@ namespace DevExpress.XtraReports.UI
 			new XDocument(ToXml(this)).Save(stream);
 		}
 
-		/// <summary>Reads a layout that SaveLayout wrote, from the start of the stream.</summary>
+		/// <summary>Reads a layout that SaveLayout wrote, from the stream's current position.</summary>
 		public static XtraReport FromStream(Stream stream, bool loadState)
 		{
-			stream.Position = 0;
 			return (XtraReport)FromXml(XDocument.Load(stream).Root);
 		}
 
