@@ -59,8 +59,21 @@ namespace Program.Tests
 				host.Fdo.AddMap(FdoHost.Map);
 				Assert.Equal(0, host.Fdo.Connect(layer));
 
-				Assert.Contains("<Filter>GEOM INSIDE GeomFromText('POLYGON XYZ ((10 20 0, 10 120 0, 110 120 0, 110 20 0, 10 20 0))')</Filter>", Definition("PARTICELLE"));
+				string box = "GEOM INSIDE GeomFromText('POLYGON XYZ ((10 20 0, 10 120 0, 110 120 0, 110 20 0, 10 20 0))')";
+				Assert.Contains("<Filter>" + box + "</Filter>", Definition("PARTICELLE"));
 				Assert.DoesNotContain("<Filter>", host.Fdo.GetLayerXML(layer));
+
+				// Filters as edited in the drawing: the box alone first, then a rule within the box, then
+				// one without it (shown in a message box and kept as it is).
+				FdoHost.PutResource(LayerId("PARTICELLE").ToString(), Definition("PARTICELLE")
+					.Replace("<Filter>" + box + "</Filter>", "<Filter>TIPO = 3</Filter>")
+					.Replace("</FeatureNameType>", "</FeatureNameType><Filter>" + box + "</Filter>")
+					.Replace("<CompositeRule>", "<CompositeRule><Filter>TIPO = 1 AND " + box + "</Filter>"));
+				string style = null;
+				WindowDriver.Drive(() => style = host.Fdo.GetLayerXML(layer), message => message.Close());
+				Assert.DoesNotContain("INSIDE", style);
+				Assert.Contains("<Filter>TIPO = 1</Filter>", style);
+				Assert.Contains("<Filter>TIPO = 3</Filter>", style);
 			}
 		}
 
@@ -122,6 +135,10 @@ namespace Program.Tests
 				Assert.Contains("<FeatureName>Default:pozzi</FeatureName>", Definition("POZZI"));
 				Assert.Equal("POINT (3 4)", host.Fdo.GetWKT("POZZI", "W1"));
 				Assert.Equal(2, host.Fdo.Connect(missing));
+
+				// A feature inserted in the layer goes to its own file source.
+				Assert.Equal(0, host.Fdo.InsertFeature("POZZI", "W2", FdoHost.Shape(CADGeomtryType.PNT, new double[] { 0, 5, 6 }), false));
+				Assert.Equal("POINT (5 6)", host.Fdo.GetWKT("POZZI", "W2"));
 			}
 		}
 
@@ -168,6 +185,12 @@ namespace Program.Tests
 				Assert.Equal(0, host.Fdo.SetLayerVisible(layer, true));
 				Assert.Equal(2, host.Fdo.GetLayerVisible(layer));
 				Assert.Equal(-1, host.Fdo.SetLayerXML(host.Layer("CONDOTTE", "PL"), style));
+
+				// The saved style connects the layer again as it was.
+				Assert.Equal(0, host.Fdo.SaveLayerState(layer));
+				Assert.Equal(0, host.Fdo.Disconnect(layer, false));
+				Assert.Equal(0, host.Fdo.Connect(layer));
+				Assert.Contains("<MinScale>500</MinScale>", host.Fdo.GetLayerXML(layer));
 			}
 		}
 

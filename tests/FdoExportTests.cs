@@ -1,7 +1,13 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml;
+using Autodesk.AutoCAD.ApplicationServices.Core;
+using Autodesk.Gis.Map.Platform;
+using Autodesk.Gis.Map.Platform.Interop;
 using FDO_Com;
 using OSGeo.MapGuide;
 using Xunit;
@@ -113,7 +119,11 @@ namespace Program.Tests
 				host.Fdo.InsertFeature("CONDOTTE", "C1", FdoHost.Shape(CADGeomtryType.PL, new double[] { 0, 0, 0, 10, 0 }), false);
 				host.Fdo.InsertFeature("POZZI", "W1", FdoHost.Shape(CADGeomtryType.PNT, new double[] { 0, 1, 2 }), false);
 
-				host.Data.PublishMap("u", "p", 1, 2, 30, 40, host.Folder + "/", FdoHost.Map, new[] { "CONDOTTE" });
+				// The user's culture writes decimals with a comma; the files keep the dot.
+				CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+				Thread.CurrentThread.CurrentCulture = new CultureInfo("it-IT");
+				try { host.Data.PublishMap("u", "p", 1, 2, 30, 40, host.Folder + "/", FdoHost.Map, new[] { "CONDOTTE" }); }
+				finally { Thread.CurrentThread.CurrentCulture = culture; }
 				string folder = Path.Combine(host.Folder, FdoHost.Map);
 				Assert.Equal(new[] { "Carta.map", "P_dbo_POZZI_Circle_0.svg", "dbo_PARTICELLE.layer", "dbo_POZZI.layer", "symbols.sym" },
 					Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f, StringComparer.Ordinal).ToArray());
@@ -134,17 +144,38 @@ namespace Program.Tests
 		}
 
 		[Fact]
-		public void PublishMapWritesTheLayerWhoseAreaSymbolHasAnArc()
+		public void PublishMapWritesTheLayersWhoseSymbolsHaveArcsOrText_EachLayerOfAClassInAFileOfItsOwn()
 		{
 			using (var host = new FdoHost())
 			{
-				LorraLinLayer parcels = host.Layer("PARTICELLE", "POL");
-				host.Start(parcels);
-				host.Fdo.SetLayerXML(parcels, host.Fdo.GetLayerXML(parcels).Replace("h 100.0 v 100.0 h -100.0 z", "h 100.0 A 50,50 0 0 1 0.0,0.0 z"));
+				LorraLinLayer parcels = host.Layer("PARTICELLE", "POL"), pipes = host.Layer("CONDOTTE", "PL"), wells = host.Layer("POZZI", "BLK"), lots = host.Layer("PARTICELLE", "POL", prCode: 1),
+					names = host.Layer("POZZI", "BLK", prCode: 1);
+				host.Start(parcels, pipes, wells, lots, names);
+				// The area symbol gets an arc, and its scale range a second type style.
+				string area = host.Fdo.GetLayerXML(parcels).Replace("h 100.0 v 100.0 h -100.0 z", "h 100.0 A 50,50 0 0 1 0.0,0.0 z");
+				int start = area.IndexOf("<CompositeTypeStyle>"), end = area.IndexOf("</CompositeTypeStyle>") + "</CompositeTypeStyle>".Length;
+				host.Fdo.SetLayerXML(parcels, area.Insert(end, area.Substring(start, end - start)));
+				host.Fdo.SetLayerXML(pipes, host.Fdo.GetLayerXML(pipes).Replace("M 0.0,0.0 h 4.0", "M 0.0,0.0 h 4.0 A 2,2 0 0 1 8.0,0.0"));
+				// Half a circle of radius 1, drawn by a relative arc.
+				host.Fdo.SetLayerXML(wells, host.Fdo.GetLayerXML(wells).Replace("M -1,0 A 1,1 0 1 1 1,0 A 1,1 0 1 1 -1,0", "M -1,0 a 1,1 0 0 1 2,0"));
+				host.Fdo.SetLayerXML(names, Regex.Replace(host.Fdo.GetLayerXML(names), "<Graphics>.*?</Graphics>",
+					"<Graphics><Text><Content>'Pozzo A'</Content><FontName>'Arial'</FontName><Height>2.0</Height><TextColor>ff000000</TextColor></Text></Graphics>", RegexOptions.Singleline));
 				host.Fdo.InsertFeature("PARTICELLE", "P1", FdoHost.Shape(CADGeomtryType.PG, FdoHost.Square(-1, 0, 0, 10)), false);
+				host.Fdo.InsertFeature("CONDOTTE", "C1", FdoHost.Shape(CADGeomtryType.PL, new double[] { 0, 0, 0, 10, 0 }), false);
+				host.Fdo.InsertFeature("POZZI", "W1", FdoHost.Shape(CADGeomtryType.PNT, new double[] { 0, 1, 2 }), false);
 
 				host.Data.PublishMap("u", "p", 1, 2, 30, 40, host.Folder + "/", FdoHost.Map, null);
-				Assert.Contains("INCLUDE \"dbo_PARTICELLE.layer\"", File.ReadAllLines(Path.Combine(host.Folder, FdoHost.Map, "Carta.map")).Select(l => l.Trim()));
+				string folder = Path.Combine(host.Folder, FdoHost.Map);
+				Assert.Equal(new[] { "INCLUDE \"1_dbo_POZZI.layer\"", "INCLUDE \"4_dbo_PARTICELLE.layer\"", "INCLUDE \"dbo_CONDOTTE.layer\"", "INCLUDE \"dbo_PARTICELLE.layer\"", "INCLUDE \"dbo_POZZI.layer\"" },
+					File.ReadAllLines(Path.Combine(folder, "Carta.map")).Select(l => l.Trim()).Where(l => l.StartsWith("INCLUDE")).OrderBy(l => l, StringComparer.Ordinal));
+				string[] parcelLayer = File.ReadAllLines(Path.Combine(folder, "dbo_PARTICELLE.layer"));
+				Assert.Equal(new[] { 1, 1 }, new[] { parcelLayer.Count(l => l == "LAYER"), parcelLayer.Count(l => l == "END #LAYER") });
+				// The area symbol's points run on through the arc's end.
+				Assert.Contains("100.00 0.00\n\t\t\t0.00 0.00\n", File.ReadAllText(Path.Combine(folder, "symbols.sym")));
+				string[] svgs = Directory.GetFiles(folder, "P_dbo_POZZI_*.svg").Select(File.ReadAllText).ToArray();
+				Assert.Contains("viewBox=\"0 0 30 15\"", svgs.Single(svg => svg.Contains("<path")));
+				// The text takes 12 units a character.
+				Assert.Contains("viewBox=\"-42 11 84 11\"", svgs.Single(svg => svg.Contains(">Pozzo A<")));
 			}
 		}
 
@@ -178,7 +209,7 @@ namespace Program.Tests
 		{
 			using (var host = new FdoHost())
 			{
-				host.Start(host.Layer("PARTICELLE", "POL"), host.Layer("CONDOTTE", "PL"));
+				host.Start(host.Layer("PARTICELLE", "POL"), host.Layer("CONDOTTE", "PL"), host.Layer("PARTICELLE", "POL", prCode: 1));
 				long p1, c1, p2;
 				host.Fdo.InsertFeature("PARTICELLE", "P1", FdoHost.Shape(CADGeomtryType.PG, FdoHost.Square(-1, 0, 0, 10)), false);
 				host.Fdo.InsertFeature("PARTICELLE", "P2", FdoHost.Shape(CADGeomtryType.PG, FdoHost.Square(-1, 20, 0, 10)), false);
@@ -202,6 +233,21 @@ namespace Program.Tests
 
 				Assert.Equal(0, Select(host, "99", false, ref handles, ref classes, ref keys));
 				Assert.Equal(new[] { c1 }, handles);
+
+				// The user picks P2 on the class's second layer: each layer gives its own row.
+				AcMapLayer lots = host.CurrentMap.GetLayers().Cast<AcMapLayer>().Single(l => l.GetLayerDefinition().ToString().EndsWith("PARTICELLE_1.LayerDefinition"));
+				var query = new MgFeatureQueryOptions();
+				query.SetFilter("CODICE = 'P2'");
+				var picked = new MgSelectionBase(host.CurrentMap);
+				picked.AddFeatures(lots, lots.SelectFeatures(query), 0);
+				long p2Lots = AcMapFeatureEntityService.AddFeaturesToSelectionSet(null, picked).GetObjectIds()[0].Handle.Value;
+				Select(host, p1 + " " + p2Lots, false, ref handles, ref classes, ref keys);
+				Assert.Equal(new[] { "PARTICELLE", "PARTICELLE" }, classes);
+				Assert.Equal(new[,] { { "P1" }, { "P2" } }, keys);
+
+				// Once another drawing is the active one, the prompt is answered there.
+				Application.DocumentManager.MdiActiveDocument = Application.DocumentManager.Add();
+				Assert.Equal(0, Select(host, p1.ToString(), false, ref handles, ref classes, ref keys));
 			}
 		}
 	}

@@ -1,3 +1,4 @@
+using System.Linq;
 using FDO_Com;
 using Xunit;
 
@@ -188,9 +189,10 @@ namespace Program.Tests
 				Assert.Equal(new[] { 10.0, 4 }, new[] { x, y });
 				Assert.True(isEndPoint);
 
-				CADObject points = FdoHost.Shape(CADGeomtryType.PNT, new double[] { 0, 10, 5, 3, 0, 7, 0 });
+				// A point off the line comes last.
+				CADObject points = FdoHost.Shape(CADGeomtryType.PNT, new double[] { 0, 10, 5, 20, 20, 3, 0, 7, 0 });
 				Assert.Equal(0, host.Fdo.OrderPointsByLineFlow("CONDOTTE", "C3", points));
-				Assert.Equal(new[] { 3.0, 7, 10 }, new[] { points.points[0].x, points.points[1].x, points.points[2].x });
+				Assert.Equal(new[] { 3.0, 7, 10, 20 }, points.points.Select(p => p.x));
 
 				host.Fdo.InsertFeature("PARTICELLE", "P1", SquareWithHole, false);
 				Assert.Equal(-1, host.Fdo.SplitPolyline("PARTICELLE", "P1", "P2", ref x, ref y));

@@ -62,11 +62,11 @@ namespace Program.Tests
 		}
 
 		/// <summary>A registered layer of a database table named as its code, keyed by CODICE.</summary>
-		public LorraLinLayer Layer(string code, string geomType, string provider = "SQLServerSpatial", string source = "", int viewOrder = 0, string map = Map)
+		public LorraLinLayer Layer(string code, string geomType, string provider = "SQLServerSpatial", string source = "", int viewOrder = 0, string map = Map, int prCode = 0)
 		{
 			var src = new LorraLinSource { sCode = code, sProvider = provider, sGeomType = geomType, sSource = source, sTableName = code,
 				sGroup = "Gruppo", sIdField = "CODICE", sGeomField = "GEOM", sTooltipField = "" };
-			var layer = new LorraLinLayer { Source = src, sMap = map, sLabel = code.ToLower(), sStyle = "", iVisible = 2, iViewOrder = viewOrder };
+			var layer = new LorraLinLayer { Source = src, sMap = map, sLabel = code.ToLower(), sStyle = "", iVisible = 2, iViewOrder = viewOrder, iPrCode = prCode };
 			Data.AddLayer(layer);
 			return layer;
 		}

@@ -71,20 +71,24 @@ namespace Autodesk.Gis.Map.Platform
 		}
 
 		/// <summary>
-		/// Lists the direct children of a folder (the depth the callers ask for, 0) of the given type
-		/// ("Folder" or a resource type such as "FeatureSource"; empty for all) as ResourceId elements.
+		/// Lists a folder itself (depth 0) and what lies under it down to depth levels (-1 for all), of
+		/// the given type ("Folder" or a resource type such as "FeatureSource"; empty for all) as
+		/// ResourceId elements.
 		/// </summary>
 		public override MgByteReader EnumerateResources(MgResourceIdentifier resource, int depth, string type)
 		{
 			string folder = resource.ToString();
 			var ids = new SortedSet<string>();
+			if (string.IsNullOrEmpty(type) || type == "Folder")
+				ids.Add(folder);
 			foreach (string id in contents.Keys.Where(k => k.StartsWith(folder)))
 			{
-				int slash = id.IndexOf('/', folder.Length);
-				string child = slash < 0 ? id : id.Substring(0, slash + 1);
-				string childType = slash < 0 ? id.Substring(id.LastIndexOf('.') + 1) : "Folder";
-				if (string.IsNullOrEmpty(type) || type == childType)
-					ids.Add(child);
+				int level = 1;
+				for (int slash = id.IndexOf('/', folder.Length); slash >= 0; slash = id.IndexOf('/', slash + 1), level++)
+					if ((depth < 0 || level <= depth) && (string.IsNullOrEmpty(type) || type == "Folder"))
+						ids.Add(id.Substring(0, slash + 1));
+				if ((depth < 0 || level <= depth) && (string.IsNullOrEmpty(type) || type == id.Substring(id.LastIndexOf('.') + 1)))
+					ids.Add(id);
 			}
 			var list = new XElement("ResourceList", ids.Select(id => new XElement("Resource", new XElement("ResourceId", id))));
 			return new MgByteSource(Encoding.UTF8.GetBytes(list.ToString()), Encoding.UTF8.GetByteCount(list.ToString())).GetReader();

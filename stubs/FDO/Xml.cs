@@ -23,6 +23,11 @@ namespace OSGeo.FDO.Common.Io
 		{
 			return Stream.Read(buffer, 0, (int)count);
 		}
+
+		public void Close()
+		{
+			Stream.Dispose();
+		}
 	}
 }
 

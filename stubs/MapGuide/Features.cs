@@ -51,6 +51,11 @@ namespace OSGeo.MapGuide
 		public void Commit()
 		{
 		}
+
+		/// <summary>Nor is there anything held back to undo.</summary>
+		public void Rollback()
+		{
+		}
 	}
 
 	/// <summary>Reads features given as rows of property name to value (text, number, or geometry bytes).</summary>
@@ -95,6 +100,11 @@ namespace OSGeo.MapGuide
 		public MgByteReader GetGeometry(string propertyName)
 		{
 			return new MgByteReader((byte[])Get(propertyName));
+		}
+
+		/// <summary>The rows are in memory: there is no cursor or connection to release.</summary>
+		public void Close()
+		{
 		}
 	}
 

@@ -26,8 +26,10 @@ namespace FDO_Com
         private SiteManager siteManager = SiteManager.GetInstance();
 
         //F In sostituzione della finestra di output di Autocad.
-        private static Autodesk.AutoCAD.EditorInput.Editor ed = Autodesk.AutoCAD.ApplicationServices.
-                                                        Core.Application.DocumentManager.MdiActiveDocument.Editor;
+        private static Autodesk.AutoCAD.EditorInput.Editor ed
+        {
+            get { return Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor; }
+        }
 
         /// <summary>
         /// Root of every resource id built here; also the scheme name in the Fusion viewer address,
@@ -205,8 +207,9 @@ namespace FDO_Com
         /// <summary>
         /// Publishes one layer definition. An existing layer at its id is reused so that edits made
         /// on the server keep; otherwise the layer is copied from the one the local map uses.
+        /// Returns false when the layer could not be read or saved.
         /// </summary>
-        private void CreateLayer(MgResourceService rs, LorraLinLayer layer)
+        private bool CreateLayer(MgResourceService rs, LorraLinLayer layer)
         {
             try
             {
@@ -241,7 +244,7 @@ namespace FDO_Com
                 if (layer.Source.sTooltipField.Length > 0)
                 {
                     XmlNodeList vectorLayer = xdoc.GetElementsByTagName("VectorLayerDefinition");
-                    if (vectorLayer != null)
+                    if (vectorLayer.Count > 0)
                     {
                         resource = vectorLayer[0].SelectSingleNode("ToolTip");
                         if (resource == null)
@@ -272,7 +275,9 @@ namespace FDO_Com
             catch (Exception e)
             {
                 MessageBox.Show(e.Message);
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -388,8 +393,9 @@ namespace FDO_Com
                         // deleted further down.
                         node_hash.Remove(getLayerName(layer));
                         // The layer definition is saved before the map refers to it; a failure
-                        // there only shows a message, and the MapLayer is still added.
-                        CreateLayer(rs, layer);
+                        // there shows a message, and the map gets no MapLayer for it.
+                        if (!CreateLayer(rs, layer))
+                            continue;
 
                         if (!layerGroups.Contains(layer.Source.sGroup))
                         {
@@ -555,7 +561,7 @@ namespace FDO_Com
 
                 MgByteReader MapList = rs.EnumerateResources(
                   new MgResourceIdentifier("Library://"),   // resourceId
-                  0,                                        // depth: recursion depth to retrieve, use -1 for unlimited recursion
+                  1,                                        // depth: recursion depth to retrieve, use -1 for unlimited recursion
                   "Folder");                                // resourceType:  use null or empty string if you want to disable this filter
 
                 //OF.: leggo risorse

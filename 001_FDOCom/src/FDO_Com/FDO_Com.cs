@@ -41,7 +41,10 @@ namespace FDO_Com
         private Exporter m_exporter;
 
         private readonly string[] sRequiredConnParams = new string[] { "Data Source", "Initial Catalog" };
-        private Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
+        private Editor ed
+        {
+            get { return Application.DocumentManager.MdiActiveDocument.Editor; }
+        }
 
         private static AcMapResourceService ResourceService
         {
@@ -170,6 +173,7 @@ namespace FDO_Com
                                     }
                                 }
                             }
+                            featureReader.Close();
                         }
                     }
                 }
@@ -222,6 +226,7 @@ namespace FDO_Com
                                 Geom = null;
                             }
                         }
+                        featureReader.Close();
                     }
                 }
                 catch (Exception e)
@@ -256,10 +261,10 @@ namespace FDO_Com
         {
             get
             {
-                // The box filter is used only when the product of all four bounds is positive, so
-                // any bound at zero, or an odd number of negative bounds, disables it. Example:
-                // minX=-10, maxX=10, minY=5, maxY=20 gives a negative product and no filter.
-                if (minX * maxX * minY * maxY > 0)
+                // The box filter is used only when the product of all four bounds is not zero, so
+                // any bound at zero disables it. Example: minX=-10, maxX=10, minY=5, maxY=20 gives
+                // a filter, minX=0 none.
+                if (minX * maxX * minY * maxY != 0)
                     return string.Format(" INSIDE GeomFromText('POLYGON XYZ (({0} {1} 0, {0} {3} 0, {2} {3} 0, {2} {1} 0, {0} {1} 0))')", minX, minY, maxX, maxY);
                 else
                     return string.Empty;
@@ -355,7 +360,7 @@ namespace FDO_Com
 
         public int CheckFeatureExistence(string FDO_Class, string FDO_KEY)
         {
-            MgFeatureReader featureReader;
+            MgFeatureReader featureReader = null;
             // Return codes: 0 the record exists with a readable geometry, 1 the record exists
             // without one, 2 the class has no layer, -1 not found or error.
             int retVal = -1;
@@ -400,6 +405,11 @@ namespace FDO_Com
             {
                 ed.WriteMessage("Eccezione CheckFeatureExistence {0} - {1}:\n{2}\n", FDO_Class, FDO_KEY, e.Message);
             }
+            finally
+            {
+                if (featureReader != null)
+                    featureReader.Close();
+            }
             return retVal;
         }
 
@@ -407,10 +417,10 @@ namespace FDO_Com
         public int CheckFeatures(string FDO_Class, int num, ref string[] FDO_Keys)
         {
             int count = 0;
-            // A num below 1 sets count to -2, but the query still runs; with no valid keys the
-            // filter becomes "in ()".
+            // A num below 1 returns -2 without a query, and with no valid keys nothing is
+            // queried (the filter would be "in ()").
             if (num < 1)
-                count = -2;
+                return -2;
             try
             {
                 AcMapMap map = AcMapMap.GetCurrentMap();
@@ -435,6 +445,8 @@ namespace FDO_Com
                     }
                 }
                 query += ")";
+                if (first)
+                    return count;
 
                 MgFeatureQueryOptions filter = new MgFeatureQueryOptions();
                 filter.SetFilter(query);
@@ -469,6 +481,7 @@ namespace FDO_Com
                         count++;
                     }
                 }
+                featureReader.Close();
                 for (int i = count; i < num; i++)
                     FDO_Keys[i] = "";
             }
@@ -560,7 +573,7 @@ namespace FDO_Com
                         {
                             MgFeatureReader featureReader = null;
                             List<string> lsRetVal = new List<string>();
-                            Dictionary<string, List<string>> dicRecIds = new Dictionary<string, List<string>>();
+                            Dictionary<int, List<string>> dicRecIds = new Dictionary<int, List<string>>();
 
                             int maxKeys = 0;
                             foreach (MgLayerBase layer in layers)
@@ -571,16 +584,17 @@ namespace FDO_Com
                                 string FDO_Class = ml.Source.sCode;
                                 lsRetVal.Add(FDO_Class);
                                 featureReader = selection.GetSelectedFeatures(layer, layer.GetFeatureClassName(), false);
-                                // A second layer of the same class replaces the keys of the first,
-                                // while its class name is still appended to the list.
-                                dicRecIds[FDO_Class] = new List<string>();
+                                // Each layer keeps its own row of keys, at its place in the class
+                                // list, so a second layer of the same class adds a row.
+                                int row = lsRetVal.Count - 1;
+                                dicRecIds[row] = new List<string>();
                                 while (featureReader.ReadNext())
                                 {
-                                  dicRecIds[FDO_Class].Add(featureReader.GetString(ml.Source.sIdField));
+                                  dicRecIds[row].Add(featureReader.GetString(ml.Source.sIdField));
                                   totalCountS++;
                                 }
-                                if (dicRecIds[FDO_Class].Count > maxKeys)
-                                    maxKeys = dicRecIds[FDO_Class].Count;
+                                if (dicRecIds[row].Count > maxKeys)
+                                    maxKeys = dicRecIds[row].Count;
 
                             } // fine foreach sui layer
 
@@ -592,9 +606,8 @@ namespace FDO_Com
                             FDO_Keys = new string[fxLayers, maxKeys];
                             for (int k = 0; k < fxLayers; k++)
                             {
-                              string FDO_Class = lsRetVal[k];
                               List<String> lsKeys;
-                              if (dicRecIds.TryGetValue(FDO_Class, out lsKeys))
+                              if (dicRecIds.TryGetValue(k, out lsKeys))
                               {
                                 for (int i = 0; i < lsKeys.Count; i++)
                                   FDO_Keys[k, i] = lsKeys[i];
@@ -785,9 +798,10 @@ namespace FDO_Com
         //layer serve per inserire gli attributi
         public static bool InsertGeometryIntoResource(MgGeometry geom, MgResourceIdentifier resId, LorraLinLayer layer, string sId, bool update)
         {
+            MgTransaction transaction = null;
             try
             {
-                MgTransaction transaction = FeatureService.BeginTransaction(resId);
+                transaction = FeatureService.BeginTransaction(resId);
 
                 MgAgfReaderWriter agfRdrWriter = new MgAgfReaderWriter();
                 MgPropertyCollection properties = new MgPropertyCollection();
@@ -810,13 +824,15 @@ namespace FDO_Com
                 cmdCol.Add(cmd);
 
                 // The transaction is committed only after the update and refresh succeed; on an
-                // MgException it is never committed.
+                // MgException it is rolled back.
                 FeatureService.UpdateFeatures(resId, cmdCol, true);
                 AClayer.ForceRefresh();
                 transaction.Commit();
             }
             catch (MgException e)
             {
+                if (transaction != null)
+                    transaction.Rollback();
                 Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
                 ed.WriteMessage("InsertGeometryIntoResource: {0}\n", e.Message);
                 return false;
@@ -835,7 +851,7 @@ namespace FDO_Com
                 if (selLayer.Source.sProvider == "SHP" && feat.tipo == (int)eFeatureType.MULTIPOLYGON)
                     feat.tipo = (int)eFeatureType.POLYGON;
 
-                if (!InsertGeometryIntoResource(feat.GetGeometry(), Utility.GetSourceID(m_dbName), selLayer, FDO_KEY, update))
+                if (!InsertGeometryIntoResource(feat.GetGeometry(), new MgResourceIdentifier(Utility.GetLayerById(selLayer).FeatureSourceId), selLayer, FDO_KEY, update))
                     return 2;
             }
             catch (System.Exception e)
@@ -1252,6 +1268,10 @@ namespace FDO_Com
                     }
                 }
 
+                // Points never found on the line come after the others, in their own order.
+                for (int i = 0; i < count; i++)
+                    if (distances[i] == -1d)
+                        distances[i] = double.MaxValue;
                 CADObject ordered = new CADObject();
                 ordered.Init(0);
                 for (int n = 0; n < count; n++)
@@ -1269,8 +1289,7 @@ namespace FDO_Com
                             }
                         }
                     }
-                    // This is a selection sort by smallest distance. When every remaining distance
-                    // is -1, minIndex stays 0, so point 0 can be repeated for unmatched points.
+                    // This is a selection sort by smallest distance; a point taken is marked -1.
                     distances[minIndex] = -1d;
                     ordered.AddPoint(points.points[minIndex].x, points.points[minIndex].y, 0, 0);
                 }
@@ -1443,7 +1462,7 @@ namespace FDO_Com
 
         public void CloseConnection()
         {
-            MgByteReader resources = ResourceService.EnumerateResources(new MgResourceIdentifier("Library://"), 0, "FeatureSource");
+            MgByteReader resources = ResourceService.EnumerateResources(new MgResourceIdentifier("Library://"), 1, "FeatureSource");
             System.Xml.XmlDocument resourcesXml = new System.Xml.XmlDocument();
             resourcesXml.LoadXml(resources.ToString());
             MgResourceIdentifier resId = null;
@@ -1512,9 +1531,8 @@ namespace FDO_Com
                 MgLayerCollection layerCol = map.GetLayers();
                 mapLayer.Visible = false;
                 layerCol.Add(mapLayer);
-                // The raster layer is added hidden, and the selectable flag is set to the inverse
-                // of bSelectable.
-                mapLayer.SetSelectable(!layer.bSelectable);
+                // The raster layer is added hidden, and selectable as bSelectable says.
+                mapLayer.SetSelectable(layer.bSelectable);
             }
             catch (System.Exception e)
             {
@@ -1597,7 +1615,7 @@ namespace FDO_Com
                 else
                     mapLayer.Visible = layer.iVisible > 1;
                 layerCol.Add(mapLayer);
-                layer.SetSelectable(layer.bSelectable);
+                mapLayer.SetSelectable(layer.bSelectable);
             }
             catch (System.Exception e)
             {
@@ -1647,8 +1665,8 @@ namespace FDO_Com
             }
             catch (System.Exception e)
             {
-                // An exception here still returns 0, so the caller sees success.
-                retVal = 0;
+                // An exception here returns -1, as Disconnect does for its own.
+                retVal = -1;
                 ed.WriteMessage("Rimozione layer fallita ({0})\n", e.Message);
             }
             return retVal;
@@ -2237,6 +2255,7 @@ namespace FDO_Com
                         if (!ret.Contains(fdoKey))
                             ret.Add(fdoKey);
                     }
+                    reader.Close();
                 }
             }
             catch (System.Exception e)
@@ -2280,6 +2299,7 @@ namespace FDO_Com
                     count++;
                     lskeys.Add(rd.GetString(record.Source.sIdField));
                 }
+                rd.Close();
                 FDO_Keys = lskeys.ToArray();
             }
             catch (Exception e)
@@ -2317,7 +2337,7 @@ namespace FDO_Com
 
         public int SaveLayerState(LorraLinLayer layer)
         {
-            layer.sStyle = GetLayerXML(layer).Replace("\n", "").ToUpper();
+            layer.sStyle = GetLayerXML(layer).Replace("\n", "");
             layer.sLabel = GetLayerName(layer);
             layer.iVisible = GetLayerVisible(layer);
             m_featureData.UpdateLayer(layer);

@@ -550,6 +550,7 @@ namespace FDO_Com
                                 new OSGeo.MapGuide.Schema.LayerDefinition.VectorScaleRangeType();
             scaleRange.MinScale = 0.0;
             scaleRange.MaxScale = 10000;
+            scaleRange.MaxScaleSpecified = true;
             // Order in this array sets the order of the type styles in the layer XML: lines, then
             // areas, then points.
             scaleRange.Items = new OSGeo.MapGuide.Schema.LayerDefinition.CompositeTypeStyle[3] { 

@@ -47,8 +47,8 @@ namespace FDO_Com
         StreamWriter symbolfile;        //file dei simboli
         StreamWriter layerfile;         //file dei layer
         int layertype;
-        Editor ed = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
-        AcMapResourceService rs = AcMapServiceFactory.GetService(MgServiceType.ResourceService) as AcMapResourceService;
+        Editor ed { get { return Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor; } }
+        AcMapResourceService rs { get { return AcMapServiceFactory.GetService(MgServiceType.ResourceService) as AcMapResourceService; } }
         string sUserName;
         string sUserPassword;
 
@@ -112,7 +112,10 @@ namespace FDO_Com
         //funzione pubblica cha chiama tutte le altre funzioni necesarie ad esportare il disegno
         public void MSExporter(string user, string password, double minX, double minY, double maxX, double maxY, string projectPath, string mapName, List<LorraLinLayer> layerDefinitions)
         {
-
+            // Numbers are read from symbol paths and written to the files with a dot for decimals,
+            // whatever the user's culture.
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             try
             {
                 //inizializzazione
@@ -152,6 +155,7 @@ namespace FDO_Com
                                     Continue = true;
                                 }
                             }
+                            reader.Close();
 
                             //se ho una geometria devo elaborare solo le geometrie con associata una rappresentazione grafica
                             if (Continue)
@@ -230,6 +234,10 @@ namespace FDO_Com
                 ed.WriteMessage(s.StackTrace + "\n");
                 ed.WriteMessage(s.Source + "\n");
             }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
 
 
         }
@@ -298,7 +306,7 @@ namespace FDO_Com
 
         /// <summary>
         /// These helpers read signed decimals in order from a command string. double.Parse follows
-        /// the current culture.
+        /// the current culture, which MSExporter makes the invariant one.
         /// </summary>
         private void GetTwoNumbers(string input, out double number1, out double number2)
         {
@@ -567,9 +575,11 @@ namespace FDO_Com
                     string filelayer = layerCounter + "_" + layerfile;
                     if (item.Item3 is VectorLayerDefinitionType)
                     {
-                        // Vector layers are named after their feature class. Two layers with the
-                        // same feature class write to the same file.
+                        // Vector layers are named after their feature class. A second layer with the
+                        // same feature class gets the layer counter in front of that name.
                         filelayer = ((VectorLayerDefinitionType)item.Item3).FeatureName.Replace(":", "_").Replace(" ", "_") + ".layer";
+                        if (includesection.Contains("\tINCLUDE \"" + filelayer + "\""))
+                            filelayer = layerCounter + "_" + filelayer;
                     }
 
                     //crea il file dei layer
@@ -615,6 +625,12 @@ namespace FDO_Com
             catch (Exception e)
             {
                 ed.WriteMessage(String.Format(" - ECCEZIONE BuildMapFile(): {0}\nTRACE: \n{1}\n", e.Message, e.StackTrace));
+                if (this.mapfile != null)
+                    this.mapfile.Close();
+                if (this.layerfile != null)
+                    this.layerfile.Close();
+                if (this.symbolfile != null)
+                    this.symbolfile.Close();
             }
 
         }
@@ -917,9 +933,8 @@ namespace FDO_Com
 
                         }
                     }
-
-                    layerfile.WriteLine("END #LAYER");
                 }
+                layerfile.WriteLine("END #LAYER");
             }
         }
 
@@ -992,19 +1007,12 @@ namespace FDO_Com
 
                     GetGeoPar(p.Geometry);
                     content_path_d = p.Geometry;
-                    // These two patterns match arcs with sweep flag 0 or 1 and write the opposite
-                    // flag. The flip compensates for the negative y scale, which would otherwise
-                    // mirror the arc's turning direction.
-                    Regex sweepRight = new Regex(@"A (?<first>[+-]?\d*[.\d]*,[+-]?\d*[.\d]*) (?<second>[+-]?\d*[.\d]*) (?<third>\d) 0 (?<fifth>[+-]?\d*.\d*,[+-]?\d*[.\d]*)");
-                    Regex sweepLeft = new Regex(@"A (?<first>[+-]?\d*[.\d]*,[+-]?\d*[.\d]*) (?<second>[+-]?\d*[.\d]*) (?<third>\d) 1 (?<fifth>[+-]?\d*.\d*,[+-]?\d*[.\d]*)");
-                    if (sweepRight.Match(content_path_d).Success)
-                    {
-                        path = sweepRight.Replace(content_path_d, @"A ${first} ${second} ${third} 1 ${fifth}");
-                    }
-                    else
-                    {
-                        path = sweepLeft.Replace(content_path_d, @"A ${first} ${second} ${third} 0 ${fifth}");
-                    }
+                    // This pattern matches arcs with sweep flag 0 or 1 and writes the opposite flag, each
+                    // arc in one pass. The flip compensates for the negative y scale, which would
+                    // otherwise mirror the arc's turning direction.
+                    Regex sweepFlag = new Regex(@"A (?<first>[+-]?\d*[.\d]*,[+-]?\d*[.\d]*) (?<second>[+-]?\d*[.\d]*) (?<third>\d) (?<sweep>[01]) (?<fifth>[+-]?\d*.\d*,[+-]?\d*[.\d]*)");
+                    path = sweepFlag.Replace(content_path_d, m => "A " + m.Groups["first"].Value + " " + m.Groups["second"].Value + " " + m.Groups["third"].Value
+                        + (m.Groups["sweep"].Value == "0" ? " 1 " : " 0 ") + m.Groups["fifth"].Value);
                     ComputeTranslation(path, ref x, ref y);
 
                     sx = 1;
@@ -1341,7 +1349,7 @@ namespace FDO_Com
                 string pattern1 = "[-+]?([\\d]*\\.\\d+|\\d+)";
                 match = Regex.Match(match.Value, pattern1);
                 layerfile.WriteLine("\t\t\tSIZE " + (double.Parse(match.Value) * 30));
-                string pattern_text = ">(\\w+)*<";
+                string pattern_text = ">([^<]*)<";
                 Match match_text = System.Text.RegularExpressions.Regex.Match(sym, pattern_text);
                 // size stays 100 when there is no font-size, and the viewBox width is then 1200.
                 size = match_text.Value.Length - 2;
@@ -1584,11 +1592,13 @@ namespace FDO_Com
                                     this.layerfile.Write("\t\t\tSIZE " + sx + "\n");
                                 break;
                             case 3:
-                                if (symbol.UsageContext == UsageContextType.Line)
+                                if (symbol.UsageContext == UsageContextType.Line && comp is MgLineString)
                                     this.layerfile.Write("\t\t\tPATTERN " + GetPatternFromGeometry(comp, sx, sy, Double.Parse(simple.LineUsage.Repeat)) + "END\n");
                                 break;
                             case 2:
-                                this.layerfile.Write("\t\t\tPATTERN " + GetPatternFromGeometry(comp, sx, sy, Double.Parse(simple.LineUsage.Repeat)) + "END\n");
+                                // An arc's curve string adds no pattern: the path's line string holds its end point.
+                                if (comp is MgLineString)
+                                    this.layerfile.Write("\t\t\tPATTERN " + GetPatternFromGeometry(comp, sx, sy, Double.Parse(simple.LineUsage.Repeat)) + "END\n");
                                 break;
                             default:
                                 isSimple = false;
@@ -1762,7 +1772,7 @@ namespace FDO_Com
                 // The index moves by 2 inside the body and by 1 more in the loop header, so each
                 // pass consumes three vertices.
                 i = i + 2;
-                if (i < cord.Count)
+                if (i + 1 < cord.Count)
                 {
                     asp = (cord[i + 1].GetX() - cord[i - 1].GetX()) * scale_x * factorscale;
                 }
@@ -1804,9 +1814,9 @@ namespace FDO_Com
         }
 
         /// <summary>
-        /// Turns SVG path data into geometries: one curve string for each arc, plus a single line
-        /// string with one vertex per command. Every command, including arcs and closes, appends
-        /// the current point to that line string.
+        /// Turns SVG path data into geometries: a single line string with one vertex per command,
+        /// first, then one curve string for each arc. Every command, including arcs and closes,
+        /// appends the current point to that line string.
         /// </summary>
         private List<MgGeometry> GetListGeom(string geom)
         {
@@ -1985,7 +1995,7 @@ namespace FDO_Com
             }
 
             comp = gf.CreateLineString(collectCordinates);
-            l.Add(comp);
+            l.Insert(0, comp);
             return l;
         }
 
@@ -2143,7 +2153,7 @@ namespace FDO_Com
                             if (sweepFlag == 1)
                                 sweep = true;
 
-                            EllpArcBBox(x0, y0, rx, ry, phi, largeArc, sweep, px, py, out ex, out ey, out sx, out sy);
+                            EllpArcBBox(x0, y0, rx, ry, phi, largeArc, sweep, px + x0, py + y0, out ex, out ey, out sx, out sy);
 
 
                             updateBound(ex, ey, sx, sy, ref minx, ref miny, ref maxx, ref maxy);
@@ -2352,7 +2362,7 @@ namespace FDO_Com
         /// </summary>
         private double getAngle(double bx, double by)
         {
-            return 2 * Math.PI + (by > 0 ? 1 : -1) * Math.Acos(bx / Math.Sqrt(bx * bx + by * by)) % 2 * Math.PI;
+            return (2 * Math.PI + (by > 0 ? 1 : -1) * Math.Acos(bx / Math.Sqrt(bx * bx + by * by))) % (2 * Math.PI);
         }
         /// <summary>
         /// Computes the axis-aligned bounding box of an SVG elliptical arc from (x1,y1) to (x2,y2),
@@ -2364,6 +2374,8 @@ namespace FDO_Com
         private void EllpArcBBox(double x1, double y1, double rx, double ry, double phi, bool largeArc, bool sweep, double x2, double y2, out double xmin, out double ymin, out double xmax, out double ymax)
         {
 
+            // Path data gives the x-axis rotation in degrees; it is used in radians below.
+            phi = phi / 180 * Math.PI;
             // Only the magnitude of the radii matters to the ellipse, so negative radii are
             // flipped to positive before any use.
             if (rx < 0) rx *= -1;

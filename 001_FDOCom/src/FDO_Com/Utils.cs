@@ -318,6 +318,8 @@ namespace FDO_Com
             }
             catch (Exception)
             {
+                writer.Close();
+                inStream.Close();
                 return null;
             }
             writer.Close();
@@ -325,6 +327,7 @@ namespace FDO_Com
             byte[] configFile = new byte[inStream.Length];
             inStream.Read(configFile, (uint)configFile.Length);
             inStream.Reset();           
+            inStream.Close();
             return configFile;
         }
 
@@ -385,7 +388,7 @@ namespace FDO_Com
                 if (!txt.Contains(bBox))
                 {
                     MessageBox.Show(txt);
-                    engXML.OuterXml.ToString();
+                    continue;
                 }
                 try
                 {
@@ -401,6 +404,8 @@ namespace FDO_Com
                     try
                     {
                         filtXML[i].ParentNode.RemoveChild(filtXML[i]);
+                        // The node list is live: the next filter now stands at this index.
+                        i--;
                     }
                     catch (Exception ex)
                     {
