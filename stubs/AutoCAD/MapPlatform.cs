@@ -79,15 +79,16 @@ namespace Autodesk.Gis.Map.Platform
 		{
 			string folder = resource.ToString();
 			var ids = new SortedSet<string>();
-			if (string.IsNullOrEmpty(type) || type == "Folder")
+			Func<int, string, bool> listed = (level, resourceType) => (depth < 0 || level <= depth) && (string.IsNullOrEmpty(type) || type == resourceType);
+			if (listed(0, "Folder"))
 				ids.Add(folder);
 			foreach (string id in contents.Keys.Where(k => k.StartsWith(folder)))
 			{
 				int level = 1;
 				for (int slash = id.IndexOf('/', folder.Length); slash >= 0; slash = id.IndexOf('/', slash + 1), level++)
-					if ((depth < 0 || level <= depth) && (string.IsNullOrEmpty(type) || type == "Folder"))
+					if (listed(level, "Folder"))
 						ids.Add(id.Substring(0, slash + 1));
-				if ((depth < 0 || level <= depth) && (string.IsNullOrEmpty(type) || type == id.Substring(id.LastIndexOf('.') + 1)))
+				if (listed(level, id.Substring(id.LastIndexOf('.') + 1)))
 					ids.Add(id);
 			}
 			var list = new XElement("ResourceList", ids.Select(id => new XElement("Resource", new XElement("ResourceId", id))));

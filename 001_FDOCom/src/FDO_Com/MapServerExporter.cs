@@ -187,18 +187,7 @@ namespace FDO_Com
                                 catch (Exception s)
                                 {
                                     ed.WriteMessage(String.Format(" - ERRORE AGGIUNTA LAYER: {0}\nTRACE: \n{1}\n", s.Message, s.StackTrace));
-                                    if (this.mapfile != null)
-                                    {
-                                        this.mapfile.Close();
-                                    }
-                                    if (this.layerfile != null)
-                                    {
-                                        this.layerfile.Close();
-                                    }
-                                    if (this.symbolfile != null)
-                                    {
-                                        this.symbolfile.Close();
-                                    }
+                                    CloseFiles();
                                 }
                             }
 
@@ -625,14 +614,25 @@ namespace FDO_Com
             catch (Exception e)
             {
                 ed.WriteMessage(String.Format(" - ECCEZIONE BuildMapFile(): {0}\nTRACE: \n{1}\n", e.Message, e.StackTrace));
-                if (this.mapfile != null)
-                    this.mapfile.Close();
-                if (this.layerfile != null)
-                    this.layerfile.Close();
-                if (this.symbolfile != null)
-                    this.symbolfile.Close();
+                CloseFiles();
             }
 
+        }
+
+        private void CloseFiles()
+        {
+            if (this.mapfile != null)
+            {
+                this.mapfile.Close();
+            }
+            if (this.layerfile != null)
+            {
+                this.layerfile.Close();
+            }
+            if (this.symbolfile != null)
+            {
+                this.symbolfile.Close();
+            }
         }
 
         private void HeaderComments()
@@ -1567,6 +1567,9 @@ namespace FDO_Com
 
                     foreach (MgGeometry comp in GetListGeom(p.Geometry))
                     {
+                        // An arc's curve string adds nothing: the path's line string holds its points.
+                        if (!(comp is MgLineString))
+                            continue;
                         sx = 1;
                         sy = 1;
 
@@ -1592,13 +1595,11 @@ namespace FDO_Com
                                     this.layerfile.Write("\t\t\tSIZE " + sx + "\n");
                                 break;
                             case 3:
-                                if (symbol.UsageContext == UsageContextType.Line && comp is MgLineString)
+                                if (symbol.UsageContext == UsageContextType.Line)
                                     this.layerfile.Write("\t\t\tPATTERN " + GetPatternFromGeometry(comp, sx, sy, Double.Parse(simple.LineUsage.Repeat)) + "END\n");
                                 break;
                             case 2:
-                                // An arc's curve string adds no pattern: the path's line string holds its end point.
-                                if (comp is MgLineString)
-                                    this.layerfile.Write("\t\t\tPATTERN " + GetPatternFromGeometry(comp, sx, sy, Double.Parse(simple.LineUsage.Repeat)) + "END\n");
+                                this.layerfile.Write("\t\t\tPATTERN " + GetPatternFromGeometry(comp, sx, sy, Double.Parse(simple.LineUsage.Repeat)) + "END\n");
                                 break;
                             default:
                                 isSimple = false;
@@ -1814,9 +1815,9 @@ namespace FDO_Com
         }
 
         /// <summary>
-        /// Turns SVG path data into geometries: a single line string with one vertex per command,
-        /// first, then one curve string for each arc. Every command, including arcs and closes,
-        /// appends the current point to that line string.
+        /// Turns SVG path data into geometries: one curve string for each arc, plus a single line
+        /// string with one vertex per command. Every command, including arcs and closes, appends
+        /// the current point to that line string.
         /// </summary>
         private List<MgGeometry> GetListGeom(string geom)
         {
@@ -1995,7 +1996,7 @@ namespace FDO_Com
             }
 
             comp = gf.CreateLineString(collectCordinates);
-            l.Insert(0, comp);
+            l.Add(comp);
             return l;
         }
 
