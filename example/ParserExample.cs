@@ -4,7 +4,7 @@ using DevExpress.CodeParser.VB;
 namespace Example
 {
 	/// <summary>
-	/// Part 003: what a caller of the VB parser does with its public types.
+	/// What a caller of the VB parser does with its public types.
 	/// </summary>
 	static class ParserExample
 	{
