@@ -4,7 +4,7 @@ using InputCurve;
 namespace Example
 {
 	/// <summary>
-	/// Part 002: what a COM caller of the curve-input dialog does, through its default interface.
+	/// What a COM caller of the curve-input dialog does, through its default interface.
 	/// </summary>
 	static class CurveExample
 	{

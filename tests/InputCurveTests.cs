@@ -10,7 +10,7 @@ using Xunit;
 namespace Program.Tests
 {
 	/// <summary>
-	/// Part 002: the curve dialog and its graph, driven as a COM caller and a user would.
+	/// The curve dialog and its graph, driven as a COM caller and a user would.
 	/// </summary>
 	public class InputCurveTests
 	{
