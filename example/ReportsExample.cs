@@ -6,7 +6,7 @@ using MDBReportManager;
 namespace Example
 {
 	/// <summary>
-	/// Part 004: what MS Access does with the report manager it creates through COM.
+	/// What MS Access does with the report manager it creates through COM.
 	///   reports run &lt;database&gt; &lt;reportId&gt; "&lt;filter&gt;" &lt;outputFile&gt;
 	///   reports manage &lt;database&gt; &lt;classCode&gt; [readonly]
 	/// </summary>

@@ -13,7 +13,7 @@ using static Program.Tests.WindowDriver;
 namespace Program.Tests
 {
 	/// <summary>
-	/// Part 004, as MS Access drives it: the session, running and exporting a report, and the report list
+	/// MDBReportManager, as MS Access drives it: the session, running and exporting a report, and the report list
 	/// with its wizard and designer, on a database made from the shipped schema and sample data.
 	/// </summary>
 	[Collection("Windows Forms")]
@@ -67,7 +67,7 @@ namespace Program.Tests
 			return Select(_Database, "SELECT * FROM [$$Reports] ORDER BY ID");
 		}
 
-		#region Issue 4: session, run, export
+		#region Session, run, export
 		[Fact]
 		public void Session_LanguageSwitchesTheMessages_AndCloseEndsIt()
 		{
@@ -159,7 +159,7 @@ namespace Program.Tests
 		}
 		#endregion
 
-		#region Issue 5: the report list, the wizard and the designer
+		#region The report list, the wizard and the designer
 		[Fact]
 		public void ManageReports_ListsTheClassReports_ReadOnlyOffersPreviewAndClose()
 		{

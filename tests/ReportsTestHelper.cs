@@ -8,7 +8,7 @@ namespace Program.Tests
 {
 	/// <summary>
 	/// A test database made from the shipped schema and sample data (stubs/MDBDatabase/*.sql), and the
-	/// controls of part 004's windows.
+	/// controls of MDBReportManager's windows.
 	/// </summary>
 	static class ReportsTestHelper
 	{

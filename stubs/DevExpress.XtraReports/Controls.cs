@@ -1,5 +1,5 @@
 // Stand-in for the report controls and bands of DevExpress XtraReports (no registry serves the library):
-// the members that part 004 sets; XtraReport.cs lays them out as plain lines.
+// the members that MDBReportManager sets; XtraReport.cs lays them out as plain lines.
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

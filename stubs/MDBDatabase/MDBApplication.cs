@@ -1,5 +1,5 @@
 // Stand-in for the maker's data-dictionary library MDBDatabase, over SQLite (Mono.Data.Sqlite): the
-// dictionary is kept in tables of the database file itself (schema.sql). Only what part 004 calls.
+// dictionary is kept in tables of the database file itself (schema.sql). Only what MDBReportManager calls.
 using System;
 using System.Data;
 using System.Data.Common;
