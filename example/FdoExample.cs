@@ -15,7 +15,7 @@ using OSGeo.MapGuide;
 namespace Example
 {
 	/// <summary>
-	/// Part 001: what AutoCAD Map (the host) and the desktop application do with FDO_Com: a drawing
+	/// What AutoCAD Map (the host) and the desktop application do with FDO_Com: a drawing
 	/// whose repository holds the database's feature source, a registry of layers (two classes of
 	/// the database and a SHP file of wells written here), then session, maps, layers and features.
 	/// </summary>
@@ -83,7 +83,7 @@ namespace Example
 			return 0;
 		}
 
-		/// <summary>Issue 7's jobs: insert, measure, read, split, check out and commit, remove, list.</summary>
+		/// <summary>The features: insert, measure, read, split, check out and commit, remove, list.</summary>
 		static void Features(FDO_Com.FDO_Com fdo, AcMapResourceService resources, FeatureData data)
 		{
 			CADObject parcel = new CADObject();
@@ -132,7 +132,7 @@ namespace Example
 		}
 
 		/// <summary>
-		/// Issue 8's jobs: export to a folder standing in for the MapGuide server and its layouts, publish
+		/// Export to a folder standing in for the MapGuide server and its layouts, publish
 		/// a MapServer mapfile, the coordinate-system codes, and select objects by handles read from standard input.
 		/// </summary>
 		static void Exports(FDO_Com.FDO_Com fdo, AcMapResourceService resources, FeatureData data, string folder)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-	/// <summary>Part 001, issue 6: session, maps, layers and the layer registry, through FDO_Com.</summary>
+	/// <summary>Session, maps, layers and the layer registry, through FDO_Com.</summary>
 	[Collection("FDO")]
 	public class FdoComTests
 	{

@@ -15,7 +15,7 @@ using Xunit;
 namespace Program.Tests
 {
 	/// <summary>
-	/// Part 001, issue 8: export to a MapGuide server (a folder stands in for it) with its layouts, publish a
+	/// Export to a MapGuide server (a folder stands in for it) with its layouts, publish a
 	/// MapServer mapfile, coordinate-system codes and the selection of objects in the drawing, through FDO_Com.
 	/// </summary>
 	[Collection("FDO")]

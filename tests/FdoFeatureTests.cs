@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-	/// <summary>Part 001, issue 7: the features of the layers' classes, through FDO_Com.</summary>
+	/// <summary>The features of the layers' classes, through FDO_Com.</summary>
 	[Collection("FDO")]
 	public class FdoFeatureTests
 	{
