@@ -178,10 +178,10 @@ namespace FDO_Com
 
                                     //creo una quaterna comprendente il tipo di geometria, le proprietà di connessione
                                     // le proprietà di definizione e l'oggetto layer trovato
-                                    Tuple<int, FeatureSourceType, BaseLayerDefinitionType, LorraLinLayer> sorting = new Tuple<int, FeatureSourceType, BaseLayerDefinitionType, LorraLinLayer>(layertype, featuresource, layerDef, item);
+                                    Tuple<int, FeatureSourceType, BaseLayerDefinitionType, LorraLinLayer> layerEntry = new Tuple<int, FeatureSourceType, BaseLayerDefinitionType, LorraLinLayer>(layertype, featuresource, layerDef, item);
 
                                     //aggiungo il nuovo layer da elaborare per i simboli alla lista
-                                    layers.Add(sorting);
+                                    layers.Add(layerEntry);
                                     
                                 }
                                 catch (Exception s)
@@ -839,9 +839,7 @@ namespace FDO_Com
                 {
                     ft = layer.FeatureName.Substring(loc + 1);
                 }
-                string geom = layer.Geometry;
-                string datato = ParseConnectionParameters(feature, ft, geom);
-                layerfile.WriteLine(datato);
+                layerfile.WriteLine(ParseConnectionParameters(feature, ft, layer.Geometry));
                 layerfile.WriteLine("\tMINSCALEDENOM "+ vs.MinScale);
                 if (vs.MaxScaleSpecified)
                     layerfile.WriteLine("\tMAXSCALEDENOM "+ vs.MaxScale);
@@ -859,7 +857,7 @@ namespace FDO_Com
 
                         foreach (CompositeRule cr in crule)
                         {
-                            CompositeSymbolization cz = (CompositeSymbolization)(cr.CompositeSymbolization);
+                            CompositeSymbolization cz = cr.CompositeSymbolization;
                             SymbolInstance[] symbols = (cz.SymbolInstance);
 
                             bool mark = true;
@@ -889,8 +887,7 @@ namespace FDO_Com
                                     //gestione dei filtri
                                     if (cr.Filter != null)
                                     {
-                                        string expression = "";
-                                        expression = ConvertExpression(cr.Filter);
+                                        string expression = ConvertExpression(cr.Filter);
 
                                         layerfile.WriteLine(String.Format("\t\tEXPRESSION ({0})", expression));
                                     }
@@ -951,15 +948,15 @@ namespace FDO_Com
         /// </summary>
         private Dictionary<string, string> GetParamTable(SimpleSymbolDefinition simple, SymbolInstance symbol)
         {
-            Dictionary<string, string> _Outer = new Dictionary<string, string>();
+            Dictionary<string, string> paramTable = new Dictionary<string, string>();
 
             if (simple.ParameterDefinition != null && simple.ParameterDefinition.Parameter != null)
                 foreach (Parameter p in simple.ParameterDefinition.Parameter)
                 {
                     // The existence check uses a key without the underscore, so it does not block
                     // the write. A repeated identifier keeps its last default.
-                    if (!_Outer.ContainsKey(simple.Name + p.Identifier))
-                        _Outer[simple.Name +"_"+ p.Identifier] = p.DefaultValue;
+                    if (!paramTable.ContainsKey(simple.Name + p.Identifier))
+                        paramTable[simple.Name +"_"+ p.Identifier] = p.DefaultValue;
                 }
             
             if (symbol.ParameterOverrides != null && symbol.ParameterOverrides.Override != null)
@@ -967,11 +964,11 @@ namespace FDO_Com
                 {
                     if (o.SymbolName == simple.Name)
                     {
-                        _Outer[simple.Name + "_" + o.ParameterIdentifier] = o.ParameterValue;
+                        paramTable[simple.Name + "_" + o.ParameterIdentifier] = o.ParameterValue;
                     }
                 }
 
-            return _Outer;
+            return paramTable;
         }
         /// <summary>
         /// Renders one simple symbol definition as SVG elements. Each Path becomes a &lt;path&gt;
@@ -1100,7 +1097,7 @@ namespace FDO_Com
                                     // A line weight parameter of zero or empty is treated as 1
                                     // before scaling.
                                     if(kvp.Value == "0.0" || kvp.Value == "0" || kvp.Value == "")
-                                        content_path_param = "stroke-width:" + ((Double)1 * sx * factor) + ";";
+                                        content_path_param = "stroke-width:" + (1 * sx * factor) + ";";
                                     else
                                         content_path_param = "stroke-width:" + (Double.Parse(kvp.Value) * sx * factor) + ";";
                                 }
@@ -1110,7 +1107,7 @@ namespace FDO_Com
                                 // A literal line weight is replaced by the scale times 10, with a
                                 // width of 1 used when the scale is at most 1.
                                 if(sx > 1)
-                                    content_path_param = "stroke-width:" + (((Double)sx) * factor) + ";";
+                                    content_path_param = "stroke-width:" + (sx * factor) + ";";
                                 else
                                     content_path_param = "stroke-width:" + (1) + ";";
                             }
@@ -1246,8 +1243,8 @@ namespace FDO_Com
 
             if (hatchTable.ContainsKey(simple.Name))
             {
-                symboltype = ((Hatch)hatchTable[simple.Name]).symbol;
-                styletype = ((Hatch)hatchTable[simple.Name]).style;
+                symboltype = hatchTable[simple.Name].symbol;
+                styletype = hatchTable[simple.Name].style;
             }
             else
             {
@@ -1340,8 +1337,7 @@ namespace FDO_Com
         {
 
             int size = 100;
-            string s1 = "font-size=";
-            if (sym.Contains(s1))
+            if (sym.Contains("font-size="))
             {
                 string pattern = "font-size=" + "[-+]?([\\d]*\\.\\d+|\\d+)";
                 Match match = System.Text.RegularExpressions.Regex.Match(sym, pattern);
