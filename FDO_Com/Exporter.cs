@@ -218,11 +218,11 @@ namespace FDO_Com
 
                 LayerInfo li = siteConnection.NewLayerInfo(layerId);
 
-                ResourceInfo rs_well = siteConnection.NewResourceInfo(layerId, ResourceType.Layer);
-                if (rs_well.Exists)
+                ResourceInfo layerResource = siteConnection.NewResourceInfo(layerId, ResourceType.Layer);
+                if (layerResource.Exists)
                 {
                     Stream mStream = new MemoryStream();
-                    rs_well.Open(mStream);
+                    layerResource.Open(mStream);
                     StreamReader sReader = new StreamReader(mStream);
 
                     xdoc.LoadXml(sReader.ReadToEnd());
@@ -264,8 +264,7 @@ namespace FDO_Com
                         }
                     }
                 }
-                string strRes = xdoc.OuterXml.ToString();
-                byte[] byteArray = Encoding.UTF8.GetBytes(strRes);
+                byte[] byteArray = Encoding.UTF8.GetBytes(xdoc.OuterXml);
                 Stream mInStream = new MemoryStream(byteArray, 0, byteArray.Length);
                 li.Save(mInStream);
                 mInStream.Close();
@@ -556,8 +555,7 @@ namespace FDO_Com
             {
                 List<string> mapNames = new List<string> {};
 
-                int type = MgServiceType.ResourceService;
-                MgResourceService rs = Autodesk.Gis.Map.Platform.AcMapServiceFactory.GetService(type) as MgResourceService;
+                MgResourceService rs = Autodesk.Gis.Map.Platform.AcMapServiceFactory.GetService(MgServiceType.ResourceService) as MgResourceService;
 
                 MgByteReader MapList = rs.EnumerateResources(
                   new MgResourceIdentifier("Library://"),   // resourceId
@@ -627,8 +625,7 @@ namespace FDO_Com
                 return "";
             }
 
-            String urlTemp = string.Format("{0}/fusion/templates/mapguide/{1}/index.html?ApplicationDefinition={2}%3a%2f%2f{3}.ApplicationDefinition", siteConnection.SiteUrl, template.ToString(), g_libraryName, m_projectName);
-            return urlTemp;
+            return string.Format("{0}/fusion/templates/mapguide/{1}/index.html?ApplicationDefinition={2}%3a%2f%2f{3}.ApplicationDefinition", siteConnection.SiteUrl, template.ToString(), g_libraryName, m_projectName);
         }
 
     }

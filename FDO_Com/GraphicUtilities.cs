@@ -324,13 +324,13 @@ namespace FDO_Com
             lineWeight2.ParameterIdentifier = "LINEWEIGHT";
             lineWeight2.ParameterValue = "0.0";
 
-            OSGeo.MapGuide.Schema.LayerDefinition.Override fillColor2 = new OSGeo.MapGuide.Schema.LayerDefinition.Override();
-            fillColor2.SymbolName = "SOLID";
-            fillColor2.ParameterIdentifier = "LINECOLOR";
-            fillColor2.ParameterValue = defaultColor.Color;
+            OSGeo.MapGuide.Schema.LayerDefinition.Override lineColor2 = new OSGeo.MapGuide.Schema.LayerDefinition.Override();
+            lineColor2.SymbolName = "SOLID";
+            lineColor2.ParameterIdentifier = "LINECOLOR";
+            lineColor2.ParameterValue = defaultColor.Color;
 
             OSGeo.MapGuide.Schema.LayerDefinition.ParameterOverrides paramOver = new OSGeo.MapGuide.Schema.LayerDefinition.ParameterOverrides();
-            paramOver.Override = new OSGeo.MapGuide.Schema.LayerDefinition.Override[2] { fillColor2, lineWeight2 };
+            paramOver.Override = new OSGeo.MapGuide.Schema.LayerDefinition.Override[2] { lineColor2, lineWeight2 };
 
             OSGeo.MapGuide.Schema.LayerDefinition.Path path1 = new OSGeo.MapGuide.Schema.LayerDefinition.Path();
             path1.Geometry = "M 0.0,0.0 h 4.0";
@@ -445,15 +445,15 @@ namespace FDO_Com
             lineWeight2.ParameterIdentifier = "LINEWEIGHT";
             lineWeight2.ParameterValue = "0";
 
-            OSGeo.MapGuide.Schema.LayerDefinition.Override fillColor3 = new OSGeo.MapGuide.Schema.LayerDefinition.Override();
-            fillColor3.SymbolName = "SOLID";
-            fillColor3.ParameterIdentifier = "LINECOLOR";
-            fillColor3.ParameterValue = "FF000000";
+            OSGeo.MapGuide.Schema.LayerDefinition.Override lineColor2 = new OSGeo.MapGuide.Schema.LayerDefinition.Override();
+            lineColor2.SymbolName = "SOLID";
+            lineColor2.ParameterIdentifier = "LINECOLOR";
+            lineColor2.ParameterValue = "FF000000";
 
             // paramOver is replaced with a new object, not changed in place, because fillInstance
             // still refers to the first one.
             paramOver = new OSGeo.MapGuide.Schema.LayerDefinition.ParameterOverrides();
-            paramOver.Override = new OSGeo.MapGuide.Schema.LayerDefinition.Override[2] { lineWeight2, fillColor3 };
+            paramOver.Override = new OSGeo.MapGuide.Schema.LayerDefinition.Override[2] { lineWeight2, lineColor2 };
 
             edgeInstance.ParameterOverrides = paramOver;
             edgeInstance.GeometryContext = OSGeo.MapGuide.Schema.LayerDefinition.GeometryContextType.Polygon;

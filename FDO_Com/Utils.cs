@@ -45,13 +45,13 @@ namespace FDO_Com
             switch (geomType)
             {
                 case Utility.m_MDBVPoint: 
-                    return 1;
+                    return MgFeatureGeometricType.Point;
                 case Utility.m_MDBVPolyline: 
-                    return 2;
+                    return MgFeatureGeometricType.Curve;
                 case Utility.m_MDBVPolygon: 
                 case Utility.m_MDBVMPolygon: 
                 case Utility.m_MDBVPolygonTop:
-                    return 4;
+                    return MgFeatureGeometricType.Surface;
                 default: 
                     return 0;
             }
@@ -76,8 +76,7 @@ namespace FDO_Com
         {
             string resName = String.Format("{0}://{1}.{2}", Utility.m_DefaultLibrary, name.ToLower(),
                 "FeatureSource");
-            MgResourceIdentifier resId = new MgResourceIdentifier(resName);
-            return resId;
+            return new MgResourceIdentifier(resName);
         }
 
         public static bool IsInternalID(string featureSourceId)
@@ -369,7 +368,7 @@ namespace FDO_Com
                     tmpNode.InnerText = values[i];
                 }
             }
-            byte[] eng = Utility.StringToBytes(engXML.OuterXml.ToString());
+            byte[] eng = Utility.StringToBytes(engXML.OuterXml);
             prBytes = (new MgByteSource(eng, eng.Length)).GetReader();
             return prBytes;
         }
@@ -420,7 +419,7 @@ namespace FDO_Com
                     filtXML[i].InnerText = txt;
                 }
             }
-            return engXML.OuterXml.ToString();
+            return engXML.OuterXml;
         }
         public static AcMapMap GetMap(LorraLinLayer layer)
         {
