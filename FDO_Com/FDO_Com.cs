@@ -51,8 +51,7 @@ namespace FDO_Com
             get
             {
                 var sm = AcMapServiceFactory.GetService(MgServiceType.ResourceService);
-                var rs = sm as AcMapResourceService;
-                return rs;
+                return sm as AcMapResourceService;
             }
         }
 
@@ -61,8 +60,7 @@ namespace FDO_Com
             get
             {
                 var sm = AcMapServiceFactory.GetService(MgServiceType.FeatureService);
-                var fs = sm as AcMapFeatureService;
-                return fs;
+                return sm as AcMapFeatureService;
             }
         }
 
@@ -297,10 +295,9 @@ namespace FDO_Com
 
         public bool IsMapActive(string mapName)
         {
-            bool res = m_lsMappeDaAttivare.Contains(mapName);
             // A map counts as active once it is no longer waiting in m_lsMappeDaAttivare; maps
             // never added through AddMap are always active.
-            return !res;
+            return !m_lsMappeDaAttivare.Contains(mapName);
         }
 
         public bool IsLayerActive(LorraLinLayer layer)
@@ -1497,8 +1494,7 @@ namespace FDO_Com
 
         public void AddRasterToMap(MgResourceIdentifier featureSourceId, LorraLinLayer layer, string className)
         {
-            MgFeatureService featureService = FeatureService;
-            string schemaName = featureService.GetSchemas(featureSourceId).GetItem(0);
+            string schemaName = FeatureService.GetSchemas(featureSourceId).GetItem(0);
             MgMapBase map = Utility.GetMap(layer);
             string layerXml = null;
             MgResourceIdentifier layerId = Utility.ObtainLayerIdentifier(layer);
@@ -1931,7 +1927,7 @@ namespace FDO_Com
                     return -1;
                 }
 
-                selObj.Init((int)Geom.GeometryType);
+                selObj.Init(Geom.GeometryType);
                 // The WKT result is not used here.
                 GetWKT(FDO_Class, FDO_KEY);
                 int id = 0;
@@ -1947,12 +1943,12 @@ namespace FDO_Com
                         LoadPolig(ref selObj, (MgPolygon)Geom, 0, -1);
                         break;
                     case (int)eFeatureType.MULTIPOLYGON:
-                        int parentId;
-                        for (parentId = 0; parentId < (Geom as MgMultiPolygon).GetCount(); parentId++)
+                        int polygonIndex;
+                        for (polygonIndex = 0; polygonIndex < (Geom as MgMultiPolygon).GetCount(); polygonIndex++)
                         {
                             // Polygons are numbered in sequence: after each one id moves past the
                             // last ring id, so the next polygon does not reuse any id.
-                            id = LoadPolig(ref selObj, (Geom as MgMultiPolygon).GetPolygon(parentId), id, -1);
+                            id = LoadPolig(ref selObj, (Geom as MgMultiPolygon).GetPolygon(polygonIndex), id, -1);
                             id++;
                         }
                         break;
@@ -2230,8 +2226,7 @@ namespace FDO_Com
             if (ResourceService.ResourceExists(thisId))
             {
                 MgByteReader byteRdr = ResourceService.GetResourceContent(thisId);
-                string outXml = Utility.GetNormalizedLayerXML(byteRdr.ToString(), m_defaultBoundingBox);
-                return outXml;
+                return Utility.GetNormalizedLayerXML(byteRdr.ToString(), m_defaultBoundingBox);
             }
             return layer.sStyle;
         }
@@ -2289,8 +2284,7 @@ namespace FDO_Com
             int count;
             try
             {
-                MgBatchPropertyCollection coll = null;
-                coll = layer.GetIdsOfEditSetFeatures();
+                MgBatchPropertyCollection coll = layer.GetIdsOfEditSetFeatures();
                 MgFeatureReader rd = layer.GetFeatures(coll);
                 count = 0;
                 List<string> lskeys = new List<string>();
@@ -2324,9 +2318,7 @@ namespace FDO_Com
 
                 // A change in style, label or visibility state counts; any error counts as
                 // changed.
-                bool retVal = (currentStyle != targetStyle) || (currentLabel != targetLabel) || (currentVis != targetVis);
-
-                return retVal;
+                return (currentStyle != targetStyle) || (currentLabel != targetLabel) || (currentVis != targetVis);
             }
             catch (System.Exception e)
             {

@@ -5,7 +5,6 @@ using OSGeo.FDO.Connections;
 using OSGeo.FDO.Common;
 using OSGeo.FDO.Common.Xml;
 using OSGeo.FDO.Schema;
-using System.Runtime.InteropServices;
 namespace FDO_Com{
 	/// <summary>
 	/// Late-bound COM clients resolve members by these DispIds, so existing numbers must stay fixed
