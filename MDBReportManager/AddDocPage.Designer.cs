@@ -10,7 +10,7 @@ namespace MDBReportManager
     partial class AddDocPage
     {
         private System.ComponentModel.IContainer components = null;
-        private GroupBox _groupBox1;
+        private GroupBox _gbLayout;
         private GroupBox _gbImages;
         private DataGridView _dgvImages;
         private ComboBox _cbLayout;
@@ -32,7 +32,7 @@ namespace MDBReportManager
 
         private void InitializeComponent()
         {
-            this._groupBox1 = new System.Windows.Forms.GroupBox();
+            this._gbLayout = new System.Windows.Forms.GroupBox();
             this._cbLayout = new System.Windows.Forms.ComboBox();
             this._lbLayout = new System.Windows.Forms.Label();
             this._gbImages = new System.Windows.Forms.GroupBox();
@@ -42,20 +42,20 @@ namespace MDBReportManager
             this._colCategory = new System.Windows.Forms.DataGridViewComboBoxColumn();
             this._colType = new System.Windows.Forms.DataGridViewComboBoxColumn();
             this._colSizeMode = new System.Windows.Forms.DataGridViewComboBoxColumn();
-            this._groupBox1.SuspendLayout();
+            this._gbLayout.SuspendLayout();
             this._gbImages.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this._dgvImages)).BeginInit();
             this.SuspendLayout();
             // 
-            // _groupBox1
+            // _gbLayout
             // 
-            this._groupBox1.Controls.Add(this._cbLayout);
-            this._groupBox1.Controls.Add(this._lbLayout);
-            this._groupBox1.Location = new System.Drawing.Point(3, 3);
-            this._groupBox1.Name = "_groupBox1";
-            this._groupBox1.Size = new System.Drawing.Size(153, 424);
-            this._groupBox1.TabIndex = 0;
-            this._groupBox1.TabStop = false;
+            this._gbLayout.Controls.Add(this._cbLayout);
+            this._gbLayout.Controls.Add(this._lbLayout);
+            this._gbLayout.Location = new System.Drawing.Point(3, 3);
+            this._gbLayout.Name = "_gbLayout";
+            this._gbLayout.Size = new System.Drawing.Size(153, 424);
+            this._gbLayout.TabIndex = 0;
+            this._gbLayout.TabStop = false;
             // 
             // _cbLayout
             // 
@@ -144,15 +144,15 @@ namespace MDBReportManager
             // AddDocPage
             // 
             this.Controls.Add(this._gbImages);
-            this.Controls.Add(this._groupBox1);
+            this.Controls.Add(this._gbLayout);
             this.Name = "AddDocPage";
             this.Size = new System.Drawing.Size(420, 430);
             this.WizardNext += new WizardPageEventHandler(AddDocPage_WizardNext);
             this.WizardBack += new WizardPageEventHandler(AddDocPage_WizardBack);
             this.WizardFinish += new CancelEventHandler(AddDocPage_WizardFinish);
             this.SetActive += new CancelEventHandler(AddDocPage_SetActive);
-            this._groupBox1.ResumeLayout(false);
-            this._groupBox1.PerformLayout();
+            this._gbLayout.ResumeLayout(false);
+            this._gbLayout.PerformLayout();
             this._gbImages.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this._dgvImages)).EndInit();
             this.ResumeLayout(false);

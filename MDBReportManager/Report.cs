@@ -327,8 +327,7 @@ namespace MDBReportManager
 		{
 			foreach (DevExpress.XtraReports.UI.Band band in _Report.Bands)
 			{
-				System.Type t = band.GetType();
-				if (t.Name == "DetailReportBand")
+				if (band.GetType().Name == "DetailReportBand")
 				{
 					DevExpress.XtraReports.UI.DetailReportBand drb = (DevExpress.XtraReports.UI.DetailReportBand) band;
 					if (drb.Name == detailBandName)
@@ -344,8 +343,7 @@ namespace MDBReportManager
 		{
 			foreach (DevExpress.XtraReports.UI.Band band in _Report.Bands)
 			{
-				System.Type t = band.GetType();
-				if (t.Name == "DetailReportBand")
+				if (band.GetType().Name == "DetailReportBand")
 				{
 					DevExpress.XtraReports.UI.DetailReportBand drb = (DevExpress.XtraReports.UI.DetailReportBand) band;
 					if (drb.Name == detailBandName)
@@ -904,10 +902,8 @@ namespace MDBReportManager
 
 				InitMDBLinks();
 
-				string query = linkTable.Name;
-
 				// compose the query columns
-				from = string.Format("[{0}] as t \n", query);
+				from = string.Format("[{0}] as t \n", linkTable.Name);
 
 				count = _Context._LinkColumns.Count;
 				select = "";
@@ -1128,7 +1124,7 @@ namespace MDBReportManager
                     column._IsLookup = false;
 
                 column._VGName = col.GroupName;
-                column._IsKey = (mdbclass.KeyColumns[name] != null) ? true : false;
+                column._IsKey = mdbclass.KeyColumns[name] != null;
             }
         }
 
@@ -1320,9 +1316,9 @@ namespace MDBReportManager
                 service.RemoveCommand(saveFile);
             service.AddCommand(new MenuCommand(OnSaveFile, DevExpress.XtraReports.UserDesigner.Native.UICommands.SaveFile));
 		
-			MenuCommand saveOpenFile = service.FindCommand(DevExpress.XtraReports.UserDesigner.Native.UICommands.OpenFile);
-            if (saveOpenFile != null)
-                service.RemoveCommand(saveOpenFile);
+			MenuCommand openFile = service.FindCommand(DevExpress.XtraReports.UserDesigner.Native.UICommands.OpenFile);
+            if (openFile != null)
+                service.RemoveCommand(openFile);
             service.AddCommand(new MenuCommand(OnOpenFile, DevExpress.XtraReports.UserDesigner.Native.UICommands.OpenFile));
 
             DevExpress.XtraReports.UserDesigner.XRDesignPanel panel = (DevExpress.XtraReports.UserDesigner.XRDesignPanel)_Report.Site.GetService(typeof(DevExpress.XtraReports.UserDesigner.XRDesignPanel));
@@ -1350,7 +1346,6 @@ namespace MDBReportManager
             System.IO.StreamReader sr = new System.IO.StreamReader(ms);
             _Context._StreamedReport = sr.ReadToEnd();
             sr.Close();
-            sr = null;
 
             WizardSheet wizard = new WizardSheet(_App, _Context, _Localizer);
             wizard.Pages.Add(new ReportParametersPage());
@@ -1377,14 +1372,12 @@ namespace MDBReportManager
             System.IO.StreamReader sr = new System.IO.StreamReader(ms);
             _Context._StreamedReport = sr.ReadToEnd();
             sr.Close();
-            sr = null;
 
             WizardSheet wizard = new WizardSheet(_App, _Context, _Localizer);
             wizard.Pages.Add(new ReportParametersPage());
             wizard.Text = _Localizer.GetMsg(601);
             
-            DialogResult rslt = DialogResult.OK;
-            rslt = wizard.ShowDialog();
+            DialogResult rslt = wizard.ShowDialog();
 
             if (rslt != DialogResult.Cancel)
             {
