@@ -389,7 +389,7 @@ namespace InputCurve
 		}
 		private void drawPoints(Graphics g, Rectangle r, SolidBrush textBrush)
 		{
-			Pen[] markerPen;
+			Pen[] linePens;
 			Pen markPen = new Pen(m_markColor);
 			Pen axisPen = new Pen(m_axisColor);
 			Pen gridPen = new Pen(m_gridColor);
@@ -406,9 +406,9 @@ namespace InputCurve
 			object val;
 
 
-			markerPen = new Pen[2];
-			markerPen[0] = new Pen(m_lineColor);
-			markerPen[1] = new Pen(m_lineColor2);
+			linePens = new Pen[2];
+			linePens[0] = new Pen(m_lineColor);
+			linePens[1] = new Pen(m_lineColor2);
 			points = null;
 			if(m_dataTable!=null)
 			{
@@ -748,7 +748,7 @@ namespace InputCurve
 					yb = bottom-(y-y1)*ySpan;
 					if(xb!=xa)
 					{
-						g.DrawLine(markerPen[0], (float)xa, (float)ya, (float)xb, (float)yb);
+						g.DrawLine(linePens[0], (float)xa, (float)ya, (float)xb, (float)yb);
 					}
 					xa = xb;
 					ya = yb;
@@ -759,7 +759,7 @@ namespace InputCurve
 				{
 					y = A*x1*x1+B*x1+C;
 					yb = bottom-(y-y1)*ySpan;
-					g.DrawLine(markerPen[0], (float)xa, (float)ya, (float)right, (float)yb);
+					g.DrawLine(linePens[0], (float)xa, (float)ya, (float)right, (float)yb);
 				}
 			}
 			else
@@ -774,15 +774,15 @@ namespace InputCurve
 					{
 						lineNo++;
 					}
-					g.DrawLine(markerPen[lineNo%2], (float)points[i,0], (float)points[i,1], (float)points[i+1,0], (float)points[i+1,1]);
+					g.DrawLine(linePens[lineNo%2], (float)points[i,0], (float)points[i,1], (float)points[i+1,0], (float)points[i+1,1]);
 				}
 			}
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;
 			markPen.Dispose();
 			axisPen.Dispose();
 			gridPen.Dispose();
-			markerPen[0].Dispose();
-			markerPen[1].Dispose();
+			linePens[0].Dispose();
+			linePens[1].Dispose();
 		}
 		protected override void OnPaint(PaintEventArgs pe)
 		{

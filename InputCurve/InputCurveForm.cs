@@ -29,9 +29,9 @@ namespace InputCurve
 		private System.Windows.Forms.Splitter splitter;
 
 		private InputCurveControl inputCurveControl;
-		private System.Windows.Forms.Panel panel0;
-		private System.Windows.Forms.Button button1;
-		private System.Windows.Forms.Button button2;
+		private System.Windows.Forms.Panel panel;
+		private System.Windows.Forms.Button okButton;
+		private System.Windows.Forms.Button cancelButton;
 		private System.Windows.Forms.StatusBar statusBar;
 
 		// Whether the user has made any changes to the data
@@ -96,16 +96,16 @@ namespace InputCurve
 			this.dataView = new System.Data.DataView();
 			this.dataGrid = new System.Windows.Forms.DataGrid();
 			this.splitter = new System.Windows.Forms.Splitter();
-			this.panel0 = new System.Windows.Forms.Panel();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
+			this.panel = new System.Windows.Forms.Panel();
+			this.okButton = new System.Windows.Forms.Button();
+			this.cancelButton = new System.Windows.Forms.Button();
 			this.statusBar = new System.Windows.Forms.StatusBar();
 			this.inputCurveControl = new InputCurve.InputCurveControl();
 			((System.ComponentModel.ISupportInitialize)(this.dataSet)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.dataTable)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.dataView)).BeginInit();
 			((System.ComponentModel.ISupportInitialize)(this.dataGrid)).BeginInit();
-			this.panel0.SuspendLayout();
+			this.panel.SuspendLayout();
 			this.SuspendLayout();
 			// 
 			// dataSet
@@ -144,40 +144,40 @@ namespace InputCurve
 			this.splitter.TabIndex = 2;
 			this.splitter.TabStop = false;
 			// 
-			// panel0
+			// panel
 			// 
-			this.panel0.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
+			this.panel.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) 
 				| System.Windows.Forms.AnchorStyles.Left) 
 				| System.Windows.Forms.AnchorStyles.Right)));
-			this.panel0.Controls.Add(this.inputCurveControl);
-			this.panel0.Controls.Add(this.splitter);
-			this.panel0.Controls.Add(this.dataGrid);
-			this.panel0.Location = new System.Drawing.Point(8, 8);
-			this.panel0.Name = "panel0";
-			this.panel0.Size = new System.Drawing.Size(488, 224);
-			this.panel0.TabIndex = 0;
+			this.panel.Controls.Add(this.inputCurveControl);
+			this.panel.Controls.Add(this.splitter);
+			this.panel.Controls.Add(this.dataGrid);
+			this.panel.Location = new System.Drawing.Point(8, 8);
+			this.panel.Name = "panel";
+			this.panel.Size = new System.Drawing.Size(488, 224);
+			this.panel.TabIndex = 0;
 			// 
-			// button1
+			// okButton
 			// 
-			this.button1.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.button1.DialogResult = System.Windows.Forms.DialogResult.OK;
-			this.button1.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-			this.button1.Location = new System.Drawing.Point(328, 240);
-			this.button1.Name = "button1";
-			this.button1.Size = new System.Drawing.Size(80, 24);
-			this.button1.TabIndex = 5;
-			this.button1.Text = "&OK";
+			this.okButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.okButton.DialogResult = System.Windows.Forms.DialogResult.OK;
+			this.okButton.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+			this.okButton.Location = new System.Drawing.Point(328, 240);
+			this.okButton.Name = "okButton";
+			this.okButton.Size = new System.Drawing.Size(80, 24);
+			this.okButton.TabIndex = 5;
+			this.okButton.Text = "&OK";
 			// 
-			// button2
+			// cancelButton
 			// 
-			this.button2.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
-			this.button2.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-			this.button2.Location = new System.Drawing.Point(416, 240);
-			this.button2.Name = "button2";
-			this.button2.Size = new System.Drawing.Size(80, 24);
-			this.button2.TabIndex = 6;
-			this.button2.Text = "&Annulla";
+			this.cancelButton.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.cancelButton.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+			this.cancelButton.Location = new System.Drawing.Point(416, 240);
+			this.cancelButton.Name = "cancelButton";
+			this.cancelButton.Size = new System.Drawing.Size(80, 24);
+			this.cancelButton.TabIndex = 6;
+			this.cancelButton.Text = "&Annulla";
 			// 
 			// statusBar
 			// 
@@ -201,9 +201,9 @@ namespace InputCurve
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.ClientSize = new System.Drawing.Size(504, 286);
-			this.Controls.Add(this.panel0);
-			this.Controls.Add(this.button1);
-			this.Controls.Add(this.button2);
+			this.Controls.Add(this.panel);
+			this.Controls.Add(this.okButton);
+			this.Controls.Add(this.cancelButton);
 			this.Controls.Add(this.statusBar);
 			this.Icon = ((System.Drawing.Icon)(manager.GetObject("$this.Icon")));
 			this.MinimumSize = new System.Drawing.Size(400, 200);
@@ -213,7 +213,7 @@ namespace InputCurve
 			((System.ComponentModel.ISupportInitialize)(this.dataTable)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.dataView)).EndInit();
 			((System.ComponentModel.ISupportInitialize)(this.dataGrid)).EndInit();
-			this.panel0.ResumeLayout(false);
+			this.panel.ResumeLayout(false);
 			this.ResumeLayout(false);
 		}
 		#endregion
