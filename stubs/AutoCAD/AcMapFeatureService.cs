@@ -1,7 +1,7 @@
 // Stand-in for AutoCAD Map 3D's feature service (Autodesk.Gis.Map.Platform.AcMapFeatureService): an
 // in-memory store of features per feature source and class (a class named "schema:class" or "class"),
 // filled from the source's SHP file through NetTopologySuite.IO.Esri.Shapefile, other sources starting
-// empty; it evaluates the filters the part builds: FIELD = 'value' and FIELD in ('a', 'b').
+// empty; it evaluates the filters FDO_Com builds: FIELD = 'value' and FIELD in ('a', 'b').
 using System;
 using System.Collections.Generic;
 using System.Globalization;

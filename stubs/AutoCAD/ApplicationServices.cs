@@ -107,7 +107,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 		}
 	}
 
-	/// <summary>Nothing the part does goes through it, so there is nothing to undo or commit.</summary>
+	/// <summary>Nothing FDO_Com does goes through it, so there is nothing to undo or commit.</summary>
 	public class Transaction : IDisposable
 	{
 		public void Dispose()

@@ -1,4 +1,4 @@
-// Stand-in for FDO's provider registry (OSGeo.FDO.ClientServices): the providers the part asks for,
+// Stand-in for FDO's provider registry (OSGeo.FDO.ClientServices): the providers FDO_Com asks for,
 // named Company.LocalName.Version, as FDO names them.
 using System.Collections.Generic;
 

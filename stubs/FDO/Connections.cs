@@ -1,5 +1,5 @@
 // Stand-in for FDO's connection types (OSGeo.FDO.Connections) and its exception (OSGeo.FDO.Common):
-// what the part and the AutoCAD Map stand-in use of a provider connection.
+// what FDO_Com and the AutoCAD Map stand-in use of a provider connection.
 namespace OSGeo.FDO.Connections
 {
 	public enum ConnectionState

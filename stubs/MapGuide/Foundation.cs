@@ -1,5 +1,5 @@
 // Stand-in for the MapGuide platform API's foundation classes (OSGeo.MapGuide): resource ids, byte
-// readers, string collections, service bases and exceptions, as the part calls them.
+// readers, string collections, service bases and exceptions, as FDO_Com calls them.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
